@@ -292,7 +292,7 @@ public class DownloadManager : MonoBehaviour
 			texture2D.wrapMode = TextureWrapMode.Clamp;
 			texture2D.LoadImage(bytes);
 			ViewerMenu.SetBrandImage(texture2D);
-			ViewerMenu.ShowBrandImage(show: true);
+			ViewerMenu.ShowBrandImage(active: true);
 		}
 	}
 

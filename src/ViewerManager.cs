@@ -2,7 +2,6 @@ using Assets.Scripts.Enumerations;
 using System;
 using System.Collections;
 using UnityEngine;
-using JsonFx.Json;
 using UnityEngine.Networking;
 
 /// <summary>

@@ -1,0 +1,53 @@
+// Stand-in for the Google VR SDK (GvrViewer, GvrHead, Gvr.Internal.GvrDeviceProfile): a headset
+// is a device and is not rebuilt. The host sets the head's orientation and presses the back button;
+// GvrHead turns its transform to it, recentred by Recenter and turned by the camera offset.
+using UnityEngine;
+
+namespace Gvr.Internal
+{
+    public enum GvrDeviceProfile
+    {
+        DEVICE_DEFAULT, DEVICE_CARDBOARDV1, DEVICE_CARDBOARDV2, DEVICE_PLASTIC, DEVICE_NODISTORTION, DEVICE_PHONE
+    }
+}
+
+public class GvrViewer : MonoBehaviour
+{
+    /// <summary>The host's head orientation in degrees (yaw, pitch), as the phone's sensors give it.</summary>
+    public static float HeadYaw, HeadPitch;
+    static bool backPending;
+    /// <summary>The host presses the headset's back button: BackButtonPressed for the next frame.</summary>
+    public static void PressBack() => backPending = true;
+
+    internal static float recenterYaw, cameraOffset;
+    public static GvrViewer Instance { get; private set; }
+
+    public bool VRModeEnabled { get; set; }
+    public bool VRSelected { get; set; }
+    public bool BackButtonPressed { get; private set; }
+    public Gvr.Internal.GvrDeviceProfile DeviceProfile { get; private set; }
+
+    void Awake() { Instance = this; }
+    void Update()
+    {
+        BackButtonPressed = backPending;
+        backPending = false;
+    }
+
+    public void Recenter() { recenterYaw = HeadYaw; }
+    public void SetCameraOffset(float yaw) { cameraOffset = yaw; }
+    public void SetDeviceProfile(Gvr.Internal.GvrDeviceProfile profile)
+    {
+        DeviceProfile = profile;
+        Debug.Log("GvrViewer profile " + profile);
+    }
+    public void ShowSettingsDialog() { Debug.Log("GvrViewer settings dialog"); }
+}
+
+public class GvrHead : MonoBehaviour
+{
+    void Update()
+    {
+        transform.localRotation = Quaternion.Euler(-GvrViewer.HeadPitch, GvrViewer.HeadYaw - GvrViewer.recenterYaw + GvrViewer.cameraOffset, 0);
+    }
+}
