@@ -20,6 +20,9 @@ public class GvrViewer : MonoBehaviour
     public static void PressBack() => backPending = true;
 
     internal static float recenterYaw, cameraOffset;
+    /// <summary>For a host that tells which head turn faces a point.</summary>
+    public static float recenterForHost => recenterYaw;
+    public static float cameraOffsetForHost => cameraOffset;
     public static GvrViewer Instance { get; private set; }
 
     public bool VRModeEnabled { get; set; }
