@@ -44,12 +44,23 @@ public class WaterMarkManager : MonoBehaviour
     }
 	
     /// <summary>
-    /// The parameters are not read here. This only hides the watermark from the resize check until
-    /// new bytes arrive.
+    /// Takes the image, position, scale and borders from the tour and loads the image from the
+    /// base URL; a tour that names no image shows none. The watermark stays out of the resize check
+    /// until the bytes arrive.
     /// </summary>
     public void Initialise(Assets.Scripts.DataFileTypes.TourData tourData, string baseURL)
     {
         this.loadedWaterMark = false;
+        this.waterMarkImage = tourData.property.waterMarkImage;
+        this.position = tourData.options.waterMarkPosition;
+        this.guiScale = tourData.options.guiScale;
+        this.guiBorderWidth = tourData.options.guiBorderWidth;
+        this.guiBorderHeight = tourData.options.guiBorderHeight;
+
+        if (!string.IsNullOrEmpty(this.waterMarkImage))
+        {
+            WWWLoader.Inst.LoadBytes(string.Format("{0}{1}", baseURL, this.waterMarkImage), LoadedBytes);
+        }
 	}
 
     public void LoadedBytes(byte[] bytes)
