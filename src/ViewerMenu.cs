@@ -806,6 +806,8 @@ public class ViewerMenu : MonoBehaviour
         CameraManager.Inst.gvrViewer.ShowSettingsDialog();
         CameraManager.Inst.gvrViewer.SetDeviceProfile(GvrDeviceProfile.DEVICE_PHONE);
         PlayerPrefs.SetInt("configuredViewer", -1);
+        configuredViewer = false;
+        viewer = -1;
         openedQR = true;
 
         // Scanning on iOS counts as finishing setup, so the flow goes straight on to the tutorial
