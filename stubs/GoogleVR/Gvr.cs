@@ -15,9 +15,9 @@ public class GvrViewer : MonoBehaviour
 {
     /// <summary>The host's head orientation in degrees (yaw, pitch), as the phone's sensors give it.</summary>
     public static float HeadYaw, HeadPitch;
-    static bool backPending;
+    static int backFrame = -1;
     /// <summary>The host presses the headset's back button: BackButtonPressed for the next frame.</summary>
-    public static void PressBack() => backPending = true;
+    public static void PressBack() => backFrame = Time.frameCount + 1;
 
     internal static float recenterYaw, cameraOffset;
     /// <summary>For a host that tells which head turn faces a point.</summary>
@@ -27,15 +27,10 @@ public class GvrViewer : MonoBehaviour
 
     public bool VRModeEnabled { get; set; }
     public bool VRSelected { get; set; }
-    public bool BackButtonPressed { get; private set; }
+    public bool BackButtonPressed => backFrame == Time.frameCount;
     public Gvr.Internal.GvrDeviceProfile DeviceProfile { get; private set; }
 
-    void Awake() { Instance = this; }
-    void Update()
-    {
-        BackButtonPressed = backPending;
-        backPending = false;
-    }
+    void Awake() { Instance = this; backFrame = -1; }
 
     public void Recenter() { recenterYaw = HeadYaw; }
     public void SetCameraOffset(float yaw) { cameraOffset = yaw; }
