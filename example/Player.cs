@@ -155,6 +155,8 @@ public class Player
                 lines.Add($"text {go.name} \"{text.text.Replace("\n", "\\n")}\"{a}{Where(go, headset)}");
             if (go.GetComponent<Text>() is Text uiText && uiText && uiText.text.Length > 0)
                 lines.Add($"text {go.name} \"{uiText.text}\"{a}");
+            if (go.GetComponent<InputField>() is InputField field && field)
+                lines.Add($"field {go.name} \"{field.text}\"{a}");
             if (go.GetComponent<RawImage>() is RawImage raw && raw && raw.texture != null)
                 lines.Add($"image {go.name} {raw.texture.width}x{raw.texture.height}{a}");
             if (go.GetComponent<Image>() is Image image && image && image.sprite != null && image.color.a > 0)
