@@ -15,6 +15,7 @@ for (int i = 0; i < args.Length; i++)
 }
 
 var player = new Player(data, link, menu1) { Paced = true };
+player.Frames(3);
 var commands = new BlockingCollection<string>();
 new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Add(line); commands.CompleteAdding(); }) { IsBackground = true }.Start();
 
