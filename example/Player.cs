@@ -59,7 +59,7 @@ public class Player
         return index < all.Count ? all[index] : null;
     }
 
-    /// <summary>A tap on the control wired to Type[#N].Method, with ARG converted to its parameter.</summary>
+    /// <summary>A tap on the control wired to Type[#N].Method, with ARG converted to its parameter (or parameters).</summary>
     public void Press(string target, string arg = null)
     {
         int dot = target.LastIndexOf('.');
@@ -72,8 +72,11 @@ public class Player
         if (property != null && property.CanWrite) { property.SetValue(component, Convert(arg, property.PropertyType)); }
         else
         {
-            var method = component.GetType().GetMethods(flags).First(m => m.Name == member && m.GetParameters().Length == (arg == null ? 0 : 1));
-            method.Invoke(component, arg == null ? null : new[] { Convert(arg, method.GetParameters()[0].ParameterType) });
+            // ARG goes whole to a method of one parameter, else split at spaces, one word a parameter.
+            var args = arg == null ? new string[0] : new[] { arg };
+            var methods = component.GetType().GetMethods(flags).Where(m => m.Name == member).ToList();
+            var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length) ?? methods.First(m => m.GetParameters().Length == (args = arg?.Split(' ') ?? args).Length);
+            method.Invoke(component, args.Select((a, i) => Convert(a, method.GetParameters()[i].ParameterType)).ToArray());
         }
         Frames(1);
     }
