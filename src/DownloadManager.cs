@@ -122,7 +122,7 @@ public class DownloadManager : MonoBehaviour
 				floorPlans[tourData.floorplans[i].fpl_id] = DownloadStatus.STATUS_DOWNLOADED;
 				continue;
 			}
-			featureSpotMap[tourData.floorplans[i].fpl_id] = DownloadStatus.STATUS_DOWNLOADING;
+			floorPlans[tourData.floorplans[i].fpl_id] = DownloadStatus.STATUS_DOWNLOADING;
 			WWWLoader.Inst.LoadBytes(text3, tourData.floorplans[i].fpl_id, iconImage, 0, LoadedFloorPlanBytes);
 		}
 		for (int j = 0; j < tourData.floorplans.Count; j++)

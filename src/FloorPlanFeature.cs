@@ -12,4 +12,11 @@ public class FloorPlanFeature : MonoBehaviour
     public float XOffset { get; set; }
     public float YOffset { get; set; }
     public int Index { get; set; }
+
+    /// <summary>
+    /// A tap on the marker hands its index on the floor to the floor plan manager.
+    /// </summary>
+    public void OnPressed() {
+        FloorPlanManager.Inst.ClickFeatureSpot(Index);
+    }
 }

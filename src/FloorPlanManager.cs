@@ -98,6 +98,7 @@ public class FloorPlanManager : MonoBehaviour
 	private List<FloorPlanMenu> createdFloorPlanMenus = new List<FloorPlanMenu>();
 
 	private List<List<FloorPlanSpot>> createdFloorPlanSpots = new List<List<FloorPlanSpot>>();
+	private List<List<FloorPlanFeature>> createdFloorPlanFeatures = new List<List<FloorPlanFeature>>();
 	private List<List<Material>> createdFloorPlanSpotMaterials = new List<List<Material>>();
 
 	private List<TextMeshPro> createdFloorPlanButtons = new List<TextMeshPro>();
@@ -464,6 +465,19 @@ public class FloorPlanManager : MonoBehaviour
 		}
 		createdFloorPlanSpots.Clear();
 
+		for (int i = 0; i < createdFloorPlanFeatures.Count; i++)
+		{
+			for (int j = 0; j < createdFloorPlanFeatures[i].Count; j++)
+			{
+				if (createdFloorPlanFeatures[i][j] != null)
+				{
+					Destroy(createdFloorPlanFeatures[i][j].gameObject);
+				}
+			}
+			createdFloorPlanFeatures[i].Clear();
+		}
+		createdFloorPlanFeatures.Clear();
+
 		Destroy(floorPlanMaterial);
 		for (int i = 0; i < createdFloorPlanSprites.Count; i++)
 		{
@@ -557,6 +571,19 @@ public class FloorPlanManager : MonoBehaviour
 			createdFloorPlanSpots[i].Clear();
 		}
 		createdFloorPlanSpots.Clear();
+
+		for (int i = 0; i < createdFloorPlanFeatures.Count; i++)
+		{
+			for (int j = 0; j < createdFloorPlanFeatures[i].Count; j++)
+			{
+				if (createdFloorPlanFeatures[i][j] != null)
+				{
+					Destroy(createdFloorPlanFeatures[i][j].gameObject);
+				}
+			}
+			createdFloorPlanFeatures[i].Clear();
+		}
+		createdFloorPlanFeatures.Clear();
 		
 		Destroy(floorPlanMaterial);
 		for (int i = 0; i < createdFloorPlanSprites.Count; i++)
@@ -692,6 +719,7 @@ public class FloorPlanManager : MonoBehaviour
 				createdFloorPlanTextures.Add(null);
 
 				createdFloorPlanSpots.Add(new List<FloorPlanSpot>());
+				createdFloorPlanFeatures.Add(new List<FloorPlanFeature>());
 				createdFloorPlanSpotMaterials.Add(new List<Material>());
 
 				numFloorPlanFeaturesToLoad += floorPlanData[i].viewpoints.Count;
@@ -903,6 +931,7 @@ public class FloorPlanManager : MonoBehaviour
 			newFeature.YOffset = floorPlanData[index].viewpoints[i].fpv_y;
 			newFeature.Index = i;
 			newFeature.gameObject.transform.SetParent(floorPlanPanel);
+			createdFloorPlanFeatures[index].Add(newFeature);
 
 			FloorPlanSpot newFeature2 = Instantiate(floorPlanSpotPrefab);
 			newFeature2.name = floorPlanData[index].viewpoints[i].fpv_id.ToString();
@@ -1006,6 +1035,10 @@ public class FloorPlanManager : MonoBehaviour
 	
 	private void UpdateFloorPlanFeaturePositions()
 	{
+		for (int i = 0; i < createdFloorPlanFeatures[currentFloorIndex].Count; i++)
+		{
+			UpdateFloorPlanFeaturePosition(currentFloorIndex, i);
+		}
 	}
 	
 	/// <summary>
@@ -1033,6 +1066,8 @@ public class FloorPlanManager : MonoBehaviour
 	
 	public void UpdateFloorPlanFeaturePosition(int floorIndex, int featureIndex)
 	{
+		FloorPlanFeature feature = createdFloorPlanFeatures[floorIndex][featureIndex];
+		feature.transform.localPosition = new Vector3(floorPlanMinX[floorIndex] + feature.XOffset * floorPlanDiffX[floorIndex], floorPlanMinY[floorIndex] + feature.YOffset * floorPlanDiffY[floorIndex], 0.0f);
 	}
 
 	private void HideFloorPlanFeatures()
@@ -1042,6 +1077,10 @@ public class FloorPlanManager : MonoBehaviour
 			for (int i = 0; i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
 			{
 				createdFloorPlanSpots[currentFloorIndex][i].gameObject.SetActive(false);
+			}
+			for (int i = 0; i < createdFloorPlanFeatures[currentFloorIndex].Count; i++)
+			{
+				createdFloorPlanFeatures[currentFloorIndex][i].gameObject.SetActive(false);
 			}
 		}
 	}
@@ -1053,6 +1092,10 @@ public class FloorPlanManager : MonoBehaviour
 			for (int i = 0; i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
 			{
 				createdFloorPlanSpots[currentFloorIndex][i].gameObject.SetActive(true);
+			}
+			for (int i = 0; i < createdFloorPlanFeatures[currentFloorIndex].Count; i++)
+			{
+				createdFloorPlanFeatures[currentFloorIndex][i].gameObject.SetActive(true);
 			}
 		}
 	}
@@ -1330,6 +1373,7 @@ public class FloorPlanManager : MonoBehaviour
 
 	public void ClickFeatureSpot(int index)
 	{
+		navigation.LoadFeatureSpot(createdFloorPlanFeatures[currentFloorIndex][index].Type, createdFloorPlanFeatures[currentFloorIndex][index].Data);
 	}
 
 	/// <summary>

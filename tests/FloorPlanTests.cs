@@ -1,0 +1,64 @@
+using System.Globalization;
+using Xunit;
+
+[Collection("engine")]
+public class FloorPlanTests
+{
+    static TestApp OpenBundledTour()
+    {
+        var app = new TestApp();
+        app.Onboard();
+        app.Player.Press("ViewerMenu.Continue_Click");
+        app.WaitFor(app.ViewpointShown);
+        return app;
+    }
+
+    /// <summary>Where the flat plan's markers stand on the panel.</summary>
+    static string[] Markers(TestApp app) =>
+        app.Show().Where(l => l.StartsWith("image FloorPlanMarker")).Select(l => l.Split(" at ")[1].Split(" scale")[0]).ToArray();
+
+    [Fact]
+    public void FlatPlanOpensOnTheViewpointsFloorSwitchesFloorsAndAMarkerTapMovesThere()
+    {
+        using var app = OpenBundledTour();
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        // BottomLeft: the 64 px button 10 px in from the corner of the 1920 x 1080 panel.
+        Assert.True(app.Shows("image FloorPlanButton 64x64 at (-918.0, -498.0, 0.0)"));
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        // The 64 px plan fills the panel's height and sits 192 px right of its centre, so the
+        // marker at (x, y) on the plan stands at (-348 + 1080 x, 540 - 1080 y).
+        Assert.Equal(new[] { "(-24.0, 0.0, 0.0)", "(408.0, 0.0, 0.0)" }, Markers(app));
+        app.Player.Press("FloorPlanMenu#1.OnPressed");
+        Assert.Equal(new[] { "(408.0, 108.0, 0.0)", "(-24.0, -108.0, 0.0)" }, Markers(app));
+
+        app.Player.Press("FloorPlanFeature#1.OnPressed");
+        app.WaitFor(() => Navigation.Inst.currentViewPoint.fpv_id == 4);
+        app.Player.Wait(2);
+        Assert.False(app.Shows("image FloorPlan 64x64"));
+        Assert.True(app.Shows("image FloorPlanButton"));
+
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        Assert.Equal(new[] { "(408.0, 108.0, 0.0)", "(-24.0, -108.0, 0.0)" }, Markers(app));
+        app.Player.Press("FloorPlanManager.OnFloorPlanMenuExitPressed");
+        Assert.False(app.Shows("image FloorPlan 64x64"));
+        Assert.Empty(Markers(app));
+        Assert.True(app.Shows("image FloorPlanButton"));
+    }
+
+    [Fact]
+    public void AFloorPlanStillDownloadingReadsDownloadingAndItsMarkersComeWhenItArrives()
+    {
+        using var server = new TourServer(TourServer.BundledTour);
+        var gate = new ManualResetEventSlim();
+        server.Answer = path => { if (path.Contains("/floorplans/")) gate.Wait(20000); return null; };
+        using var app = new TestApp("viewer://open?baseUrl=" + Uri.EscapeDataString(server.BaseUrl) + ",startViewPoint=1");
+        app.Onboard();
+        app.WaitFor(() => server.Count("/floorplans/") > 0);
+        Assert.Equal(DownloadStatus.STATUS_DOWNLOADING, ((DownloadManager)Player.Find("DownloadManager", 0)).GetFloorPlanStatus("ground"));
+        gate.Set();
+        app.WaitFor(app.ViewpointShown);
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        Assert.Equal(new[] { "(-24.0, 0.0, 0.0)", "(408.0, 0.0, 0.0)" }, Markers(app));
+    }
+}
