@@ -161,9 +161,13 @@ public class Player
                 lines.Add($"image {go.name} {image.sprite.texture.width}x{image.sprite.texture.height} at {go.transform.localPosition} scale {go.transform.localScale.x:0.##}{a}");
             if (go.GetComponent<Renderer>() is Renderer r && r && r.enabled && r.sharedMaterial?.mainTexture is Texture tex)
             {
-                float fade = r.sharedMaterial.HasProperty("_Color") ? r.sharedMaterial.GetFloat("_Color") : 1;
+                float fade = Mathf.Min(r.sharedMaterial.HasFloat("_Color") ? r.sharedMaterial.GetFloat("_Color") : 1, r.sharedMaterial.color.a);
                 lines.Add($"{go.name} {tex.width}x{tex.height}{(fade < 1 ? $" fade {fade:0.##}" : "")}{Where(go, headset)}");
             }
+            if (go.GetComponent<SphereCollider>() is SphereCollider area && area && go.GetComponent<Renderer>() == null)
+                lines.Add($"area {go.name}{Where(go, headset)}");
+            if (go.GetComponent<Reticle>() is Reticle reticle && reticle && go.GetComponent<Renderer>().sharedMaterial is Material rm && rm.color.a > 0)
+                lines.Add($"reticle fill {rm.GetFloat("_FillAmount"):0.##}");
         }
         return lines;
     }

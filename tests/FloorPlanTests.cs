@@ -17,6 +17,18 @@ public class FloorPlanTests
     static string[] Markers(TestApp app) =>
         app.Show().Where(l => l.StartsWith("image FloorPlanMarker")).Select(l => l.Split(" at ")[1].Split(" scale")[0]).ToArray();
 
+    /// <summary>The viewpoint spots in the headset's floor-plan room, by viewpoint id.</summary>
+    static string[] Spots(TestApp app) =>
+        app.Show().Where(l => char.IsDigit(l[0])).Select(l => l.Split(' ')[0]).ToArray();
+
+    /// <summary>Turns the head to what show lists under that prefix and holds it there.</summary>
+    static void Gaze(TestApp app, string prefix, float seconds)
+    {
+        string[] look = app.Show().First(l => l.StartsWith(prefix)).Split(" look ")[1].Split(' ');
+        app.Player.Look(float.Parse(look[0], CultureInfo.InvariantCulture), float.Parse(look[1], CultureInfo.InvariantCulture));
+        app.Player.Wait(seconds);
+    }
+
     [Fact]
     public void FlatPlanOpensOnTheViewpointsFloorSwitchesFloorsAndAMarkerTapMovesThere()
     {
@@ -43,6 +55,29 @@ public class FloorPlanTests
         Assert.False(app.Shows("image FloorPlan 64x64"));
         Assert.Empty(Markers(app));
         Assert.True(app.Shows("image FloorPlanButton"));
+    }
+
+    [Fact]
+    public void HeadsetPlanOpensOnAGazeAtThePedestalAndGazeSwitchesFloorsMovesAndLeaves()
+    {
+        using var app = OpenBundledTour();
+        Gaze(app, "area FloorPlanSpot", 0.75f);
+        Assert.InRange(float.Parse(app.Show().First(l => l.StartsWith("reticle fill ")).Substring(13), CultureInfo.InvariantCulture), 0.4f, 0.6f);
+        app.WaitFor(() => app.Shows("text ExitButton"));
+        Assert.Equal(new[] { "1", "2" }, Spots(app));
+
+        Gaze(app, "text FloorButton(Clone) \"First floor\"", 1.6f);
+        Assert.Equal(new[] { "3", "4" }, Spots(app));
+        Gaze(app, "3 ", 1.6f);
+        app.WaitFor(() => Navigation.Inst.currentViewPoint.fpv_id == 3 && !app.Shows("text ExitButton"));
+
+        app.Player.Wait(2);
+        Gaze(app, "area FloorPlanSpot", 1.6f);
+        app.WaitFor(() => app.Shows("text ExitButton"));
+        Assert.Equal(new[] { "3", "4" }, Spots(app));
+        Gaze(app, "text ExitButton", 1.6f);
+        app.WaitFor(() => !app.Shows("text ExitButton") && app.ViewpointShown());
+        Assert.Equal(3, Navigation.Inst.currentViewPoint.fpv_id);
     }
 
     [Fact]

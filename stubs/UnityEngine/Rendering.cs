@@ -98,7 +98,7 @@ namespace UnityEngine
         public void SetFloat(string n, float f) => floats[n] = f;
         public Texture GetTexture(string n) => textures.TryGetValue(n, out var t) ? t : null;
         public void SetTexture(string n, Texture t) => textures[n] = t;
-        public bool HasProperty(string n) => colors.ContainsKey(n) || floats.ContainsKey(n) || textures.ContainsKey(n);
+        public bool HasFloat(string n) => floats.ContainsKey(n);
     }
 
     public class Mesh : Object
