@@ -143,6 +143,9 @@ public class Player
         var lines = new List<string>();
         var cameras = CameraManager.Inst;
         bool headset = cameras && cameras.gvrViewer && cameras.gvrViewer.isActiveAndEnabled && cameras.gvrViewer.VRModeEnabled;
+        if (headset) lines.Add("view headset");
+        else if (cameras && cameras.monoCamera.isActiveAndEnabled && cameras.monoCamera.transform.eulerAngles is var e)
+            lines.Add($"view flat yaw {e.y:0} pitch {Mathf.DeltaAngle(0, e.x):0} fov {cameras.monoCamera.fieldOfView:0.#}");
         foreach (var go in Engine.Objects.Where(o => o.activeInHierarchy))
         {
             float alpha = 1;
@@ -152,21 +155,29 @@ public class Player
             string a = alpha < 1 ? $" alpha {alpha:0.##}" : "";
             if (go.GetComponent<CanvasGroup>() is CanvasGroup cg && cg) lines.Add($"panel {go.name}{a}");
             if (go.GetComponent<TMP_Text>() is TMP_Text text && text && text.text.Length > 0 && text.color.a > 0)
-                lines.Add($"text {go.name} \"{text.text.Replace("\n", "\\n")}\"{a}{Where(go, headset)}");
+                lines.Add($"text {go.name} \"{text.text.Replace("\n", "\\n")}\"{(text.color.a < 1 ? $" alpha {alpha * text.color.a:0.##}" : a)}{Where(go, headset)}");
             if (go.GetComponent<Text>() is Text uiText && uiText && uiText.text.Length > 0)
                 lines.Add($"text {go.name} \"{uiText.text}\"{a}");
             if (go.GetComponent<RawImage>() is RawImage raw && raw && raw.texture != null)
                 lines.Add($"image {go.name} {raw.texture.width}x{raw.texture.height}{a}");
             if (go.GetComponent<Image>() is Image image && image && image.sprite != null && image.color.a > 0)
                 lines.Add($"image {go.name} {image.sprite.texture.width}x{image.sprite.texture.height} at {go.transform.localPosition} scale {go.transform.localScale.x:0.##}{a}");
+            if (go.GetComponent<Collider>() && !go.GetComponent<Renderer>())
+                lines.Add($"spot {go.name}{Where(go, headset)}");
+            if (go.GetComponent<Reticle>() && go.GetComponent<Renderer>().sharedMaterial is Material m && m.color.a > 0)
+                lines.Add($"reticle alpha {m.color.a:0.##} fill {m.GetFloat("_FillAmount"):0.##}");
             if (go.GetComponent<Renderer>() is Renderer r && r && r.enabled && r.sharedMaterial?.mainTexture is Texture tex)
             {
                 float fade = r.sharedMaterial.HasProperty("_Color") ? r.sharedMaterial.GetFloat("_Color") : 1;
-                lines.Add($"{go.name} {tex.width}x{tex.height}{(fade < 1 ? $" fade {fade:0.##}" : "")}{Where(go, headset)}");
+                lines.Add($"{go.name} {tex.width}x{tex.height}{Colour(tex)}{(fade < 1 ? $" fade {fade:0.##}" : "")}{Where(go, headset)}");
             }
         }
         return lines;
     }
+
+    /// <summary>The colour at the middle of an image, as a person would see it.</summary>
+    static string Colour(Texture tex) => tex is Texture2D t && t.GetPixel(t.width / 2, t.height / 2) is var c
+        ? $" #{Mathf.RoundToInt(c.r * 255):x2}{Mathf.RoundToInt(c.g * 255):x2}{Mathf.RoundToInt(c.b * 255):x2}" : "";
 
     static string Where(GameObject go, bool headset)
     {

@@ -54,6 +54,13 @@ namespace UnityEngine
             return ms.ToArray();
         }
 
+        /// <summary>The pixel at (x, y), counted from the bottom left as Unity does.</summary>
+        public Color GetPixel(int x, int y)
+        {
+            int i = ((height - 1 - y) * width + x) * 4;
+            return new Color(pixels[i] / 255f, pixels[i + 1] / 255f, pixels[i + 2] / 255f, pixels[i + 3] / 255f);
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
