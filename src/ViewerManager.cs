@@ -177,7 +177,7 @@ public class ViewerManager : MonoBehaviour
 
             leftEye.gameObject.SetActive(true);
             rightEye.gameObject.SetActive(true);
-            floorPlanManager.ShowMono();
+            floorPlanManager.ShowStereo();
 
             cameraManager.cardboardMain.gameObject.SetActive(true);
             cameraManager.cardboardLeft.gameObject.SetActive(true);
@@ -196,7 +196,7 @@ public class ViewerManager : MonoBehaviour
 
             leftEye.gameObject.SetActive(true);
             rightEye.gameObject.SetActive(false);
-            floorPlanManager.ShowStereo();
+            floorPlanManager.ShowMono();
             
             featureSpotManager.ShowText();
             featureSpotManager.SetCam(cameraManager.monoCamera);
