@@ -1360,8 +1360,11 @@ public class CubeEnvironmentManager : MonoBehaviour
 
         for (int i = 0; i < createdMeshMaterials.Count; i++)
         {
-            createdMeshMaterials[i].mainTexture = null;
-            Destroy(createdMeshMaterials[i]);
+            if (createdMeshMaterials[i] != null)
+            {
+                createdMeshMaterials[i].mainTexture = null;
+                Destroy(createdMeshMaterials[i]);
+            }
         }
         createdMeshMaterials.Clear();
 

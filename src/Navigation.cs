@@ -408,42 +408,10 @@ public class Navigation : MonoBehaviour {
     }
 
     public void LoadedTourData(string tourData, System.Action<System.Action> checkLoadComplete, System.Action onLoadComplete) {
-        if (!this) {
-            return;
-        }
-
-        if (!string.IsNullOrEmpty(tourData)) {
-            this.tourData = JsonUtility.FromJson<TourData>(tourData);
-
-            cubeEnvironmentManager.Initialise(this.tourData, tourURLHeader);
-            featureSpotManager.Initialise(this.tourData);
-            waterMarkManager.Initialise(this.tourData, tourURLHeader);
-            floorPlanManager.Initialise(this.tourData, tourURLHeader, persistantDataLocation);
-
-            ViewPointData viewPoint = new ViewPointData();
-            string startingViewPoint = this.tourData.property.startingViewPoint;
-            bool found = false;
-
-            if (!string.IsNullOrEmpty(currentOverrideViewPoint)) {
-                startingViewPoint = currentOverrideViewPoint;
-                currentOverrideViewPoint = string.Empty;
-            }
-
-            foreach (var floorPlan in this.tourData.floorplans) {
-                foreach (var viewPoint2 in floorPlan.viewpoints) {
-                    if (viewPoint2.fpv_id.ToString() == startingViewPoint) {
-                        viewPoint = viewPoint2;
-                        found = true;
-                        break;
-                    }
-                }
-                if (found) {
-                    break;
-                }
-            }
-            currentViewPoint = viewPoint;
-            LoadScene(checkLoadComplete, onLoadComplete);
-        }
+        // The new tour loads as a first open does; the starting viewpoint's own transition takes
+        // the place of the one waiting faded out.
+        tourURLHeader = currentTourBase;
+        LoadedTourData(tourData);
     }
 
     public void TourLoadingError() {
