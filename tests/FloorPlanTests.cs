@@ -61,8 +61,8 @@ public class FloorPlanTests
     public void HeadsetPlanOpensOnAGazeAtThePedestalAndGazeSwitchesFloorsMovesAndLeaves()
     {
         using var app = OpenBundledTour();
-        Gaze(app, "area FloorPlanSpot", 0.75f);
-        Assert.InRange(float.Parse(app.Show().First(l => l.StartsWith("reticle fill ")).Substring(13), CultureInfo.InvariantCulture), 0.4f, 0.6f);
+        Gaze(app, "spot FloorPlanSpot", 0.75f);
+        Assert.InRange(float.Parse(app.Show().First(l => l.StartsWith("reticle ")).Split(" fill ")[1], CultureInfo.InvariantCulture), 0.4f, 0.6f);
         app.WaitFor(() => app.Shows("text ExitButton"));
         Assert.Equal(new[] { "1", "2" }, Spots(app));
 
@@ -72,7 +72,7 @@ public class FloorPlanTests
         app.WaitFor(() => Navigation.Inst.currentViewPoint.fpv_id == 3 && !app.Shows("text ExitButton"));
 
         app.Player.Wait(2);
-        Gaze(app, "area FloorPlanSpot", 1.6f);
+        Gaze(app, "spot FloorPlanSpot", 1.6f);
         app.WaitFor(() => app.Shows("text ExitButton"));
         Assert.Equal(new[] { "3", "4" }, Spots(app));
         Gaze(app, "text ExitButton", 1.6f);
