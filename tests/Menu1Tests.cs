@@ -22,7 +22,7 @@ public class Menu1Tests
     static void Open(TestApp app, string caption, string view)
     {
         app.WaitFor(() => app.ViewpointShown() && app.Show().Any(l => l.StartsWith("text Caption") && l.Contains(caption))
-            && app.Show().Any(l => l.StartsWith("Hotspot(Clone) 64x64 " + view)));
+            && app.Show().Any(l => l.StartsWith("Hotspot(Clone)") && l.Contains(" " + view + " ")));
     }
 
     [Fact]
