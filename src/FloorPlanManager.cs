@@ -532,6 +532,7 @@ public class FloorPlanManager : MonoBehaviour
 		
 		loadedFloorPlans = false;
 		nextFloor = string.Empty;
+		currentFloor = string.Empty;
 		currentViewPointFloor = string.Empty;
 		currentFloorIndex = -1;
 		oldFloorIndex = -1;

@@ -97,3 +97,23 @@ public class FloorPlanTests
         Assert.Equal(new[] { "(-24.0, 0.0, 0.0)", "(408.0, 0.0, 0.0)" }, Markers(app));
     }
 }
+
+[Collection("engine")]
+public class FloorPlanAfterUrlTests
+{
+    [Fact]
+    public void TheFlatPlanShowsAfterAUrlMoveToAnotherTourOnTheSameFloor()
+    {
+        using var second = new TourServer(TourServer.BundledTour);
+        using var first = new TourServer(TourServer.BundledTour);
+        using var app = new TestApp(Steps.Link(first, 2));
+        app.Onboard();
+        app.WaitFor(app.ViewpointShown);
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        app.Player.Press("Navigation.LoadFeatureSpot", "URL " + second.BaseUrl + "/index.html?startViewPoint=1");
+        Steps.Arrive(app, 1);
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        Assert.True(app.Shows("image FloorPlan 64x64"));
+        Assert.Equal(2, app.Count("image FloorPlanMarker(Clone)"));
+    }
+}
