@@ -53,7 +53,7 @@ public class CacheTests
         server.Answer = p => p == "/tour/tourData.json" ? json : null;
         using var app = new TestApp(Steps.Link(server, 1));
         app.Onboard();
-        app.WaitFor(() => server.Count("/tour/tourData.json") > 0);
+        app.WaitFor(() => Directory.Exists(Cache(app)));
         app.Player.Wait(2);
         Assert.False(Directory.Exists(Path.Combine(app.Data, "x")));
         Assert.Empty(Directory.GetFileSystemEntries(Cache(app)));
