@@ -20,8 +20,6 @@ namespace DG.Tweening
         internal Action start;
         bool begun;
 
-        public bool IsActive() => !killed;
-        public bool IsPlaying() => !killed;
 
         internal void Goto(float t)
         {
@@ -58,7 +56,6 @@ namespace DG.Tweening
             duration = Math.Max(duration, atPosition + t.duration);
             return this;
         }
-        public Sequence Append(Tween t) => Insert(duration, t);
         public Sequence AppendCallback(TweenCallback callback) { callbacks.Add(callback); return this; }
         public Sequence OnKill(TweenCallback callback) { onKill = callback; return this; }
 

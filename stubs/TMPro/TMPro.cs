@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Center, Left, Right, Top, Bottom, TopLeft }
 
     public abstract class TMP_Text : MaskableGraphic
     {
@@ -12,9 +11,6 @@ namespace TMPro
         public string text { get => content; set => content = value ?? ""; }
         public void SetText(string value) => text = value;
         public float fontSize { get; set; } = 36f;
-        public TextAlignmentOptions alignment { get; set; }
-        public bool richText { get; set; } = true;
-        public bool enableWordWrapping { get; set; }
 
         static string Plain(string s) => System.Text.RegularExpressions.Regex.Replace(s, "<[^>]*>", "");
         string[] Lines => text.Split('\n');

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction a) => listeners.Add(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
 }
@@ -33,7 +31,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public RectTransform rectTransform => transform as RectTransform;
-        public bool raycastTarget { get; set; } = true;
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -43,9 +40,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = sprite.rect.size; }
     }
 
     public class RawImage : MaskableGraphic
@@ -90,9 +84,7 @@ namespace UnityEngine.UI
     public class ToggleGroup : Behaviour
     {
         internal IEnumerable<Toggle> toggles => FindObjectsOfType<Toggle>().Where(t => t.group == this);
-        public bool allowSwitchOff { get; set; }
         public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public bool AnyTogglesOn() => ActiveToggles().Any();
     }
 
     public class InputField : Selectable

@@ -210,13 +210,10 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static float realtimeSinceStartup => (float)(DateTime.UtcNow - start).TotalSeconds;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => Engine.FrameCount;
-        static DateTime start = DateTime.UtcNow;
         internal static void Advance() { deltaTime = Engine.FrameTime * timeScale; time += deltaTime; }
-        internal static void Reset() { time = 0; deltaTime = 0; timeScale = 1f; start = DateTime.UtcNow; }
+        internal static void Reset() { time = 0; deltaTime = 0; timeScale = 1f; }
     }
 }
 
@@ -229,8 +226,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int handle) { this.name = name; this.handle = handle; }
         public string name { get; }
         public int handle { get; }
-        public bool isLoaded { get { int h = handle; return h != 0 && Engine.loadedScenes.Any(s => s.handle == h); } }
-        public bool IsValid() => handle != 0;
     }
 
     public static class SceneManager
@@ -241,8 +236,6 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
         internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Additive);
 
-        public static int sceneCount => Engine.loadedScenes.Count;
-        public static Scene GetSceneByName(string name) => Engine.loadedScenes.FirstOrDefault(s => s.name == name);
 
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
         public static void LoadScene(string name, LoadSceneMode mode)

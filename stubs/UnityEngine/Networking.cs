@@ -81,8 +81,6 @@ namespace UnityEngine.Networking
         public bool isDone => task != null && task.IsCompleted;
         public string error => isDone ? task.Result.error : null;
         public bool isError => isDone && task.Result.status == 0 && task.Result.error != null;
-        public bool isNetworkError => isError;
-        public bool isHttpError => isDone && task.Result.status >= 400;
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest { url = url };
 

@@ -10,8 +10,6 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
     public class Object
     {
@@ -36,8 +34,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.QueueDestroy(obj); }
         public static void Destroy(Object obj, float delay) => Destroy(obj);
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
 
         internal virtual Object CloneObject() => (Object)MemberwiseClone();
 
@@ -112,7 +108,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => IsAlive && activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public SceneManagement.Scene sceneOf => scene;
 
         public void SetActive(bool value)
         {
@@ -296,14 +291,12 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine co) { if (co != null) co.done = true; }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines) if (c.routine == routine) c.done = true; }
-        public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; }
         public void Invoke(string method, float delay) { StartCoroutine(InvokeLater(method, delay)); }
         IEnumerator InvokeLater(string method, float delay)
         {
             yield return new WaitForSeconds(delay);
             Engine.Call(this, method);
         }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -395,6 +388,5 @@ namespace UnityEngine
         internal Func<bool> doneCheck = () => true;
         public bool isDone => doneCheck();
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

@@ -40,14 +40,10 @@ namespace UnityEngine
         public static bool touchSupported => true;
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
-        public static Touch[] GetTouches() => touches.ToArray();
         public static Vector3 mousePosition { get; private set; }
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
         public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
-        public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKey(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => false;
 
         /// <summary>The host's touches for the next frame (empty when no finger is down).</summary>
         public static void SetTouches(params Touch[] t) => nextTouches = t;
@@ -86,7 +82,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 400f;
         public static int sleepTimeout { get; set; }
         public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
@@ -102,7 +97,6 @@ namespace UnityEngine
         public static string persistentDataPath { get; private set; } = Path.Combine(Path.GetTempPath(), "viewer-data");
         public static string streamingAssetsPath { get; private set; } = "StreamingAssets";
         public static int targetFrameRate { get; set; }
-        public static bool isMobilePlatform => true;
         public static RuntimePlatform platform => RuntimePlatform.Android;
 
         /// <summary>Set by the host: the data folder and the bundled StreamingAssets folder.</summary>
@@ -115,7 +109,6 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) => Console.WriteLine("OpenURL " + url);
-        public static void Quit() => Console.WriteLine("Application.Quit");
     }
 
     public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer }
@@ -149,14 +142,12 @@ namespace UnityEngine
         }
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) { values.Remove(key); Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int def) => values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : def;
         public static void SetInt(string key, int value) { values[key] = value; Save(); }
         public static float GetFloat(string key, float def = 0) => values.TryGetValue(key, out var v) ? Convert.ToSingle(v) : def;
         public static void SetFloat(string key, float value) { values[key] = value; Save(); }
         public static string GetString(string key, string def = "") => values.TryGetValue(key, out var v) ? Convert.ToString(v) : def;
-        public static void SetString(string key, string value) { values[key] = value; Save(); }
     }
 
     public static class JsonUtility
@@ -168,15 +159,11 @@ namespace UnityEngine
             Error = (s, e) => e.ErrorContext.Handled = true,
         };
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
-        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj);
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
 

@@ -10,14 +10,12 @@ namespace UnityEngine
 {
     public enum TextureWrapMode { Repeat, Clamp, Mirror }
     public enum TextureFormat { Alpha8, RGB24, RGBA32, ARGB32 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
@@ -84,7 +82,6 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         public Shader shader { get; set; }
-        public int renderQueue { get; set; }
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
@@ -114,9 +111,7 @@ namespace UnityEngine
         public Vector2[] uv { get; set; }
         public int[] triangles { get; set; }
         public Bounds bounds { get; set; }
-        public void RecalculateNormals() { }
         public void Clear() { vertices = null; uv = null; triangles = null; }
-        public void RecalculateBounds() { }
     }
 
     public class MeshFilter : Component
@@ -131,7 +126,6 @@ namespace UnityEngine
         bool ownsMaterial;
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material sharedMaterial { get => shared; set { shared = value; ownsMaterial = false; } }
         /// <summary>The first use gives this renderer its own copy of the shared material, as Unity does.</summary>
         public Material material
@@ -157,12 +151,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public float aspect => (float)Screen.width / Screen.height;
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera" && c.isActiveAndEnabled);
 
         public Ray ScreenPointToRay(Vector3 p)
