@@ -465,18 +465,7 @@ public class FloorPlanManager : MonoBehaviour
 		}
 		createdFloorPlanSpots.Clear();
 
-		for (int i = 0; i < createdFloorPlanFeatures.Count; i++)
-		{
-			for (int j = 0; j < createdFloorPlanFeatures[i].Count; j++)
-			{
-				if (createdFloorPlanFeatures[i][j] != null)
-				{
-					Destroy(createdFloorPlanFeatures[i][j].gameObject);
-				}
-			}
-			createdFloorPlanFeatures[i].Clear();
-		}
-		createdFloorPlanFeatures.Clear();
+		DestroyFloorPlanFeatures();
 
 		Destroy(floorPlanMaterial);
 		for (int i = 0; i < createdFloorPlanSprites.Count; i++)
@@ -573,18 +562,7 @@ public class FloorPlanManager : MonoBehaviour
 		}
 		createdFloorPlanSpots.Clear();
 
-		for (int i = 0; i < createdFloorPlanFeatures.Count; i++)
-		{
-			for (int j = 0; j < createdFloorPlanFeatures[i].Count; j++)
-			{
-				if (createdFloorPlanFeatures[i][j] != null)
-				{
-					Destroy(createdFloorPlanFeatures[i][j].gameObject);
-				}
-			}
-			createdFloorPlanFeatures[i].Clear();
-		}
-		createdFloorPlanFeatures.Clear();
+		DestroyFloorPlanFeatures();
 		
 		Destroy(floorPlanMaterial);
 		for (int i = 0; i < createdFloorPlanSprites.Count; i++)
@@ -1069,6 +1047,22 @@ public class FloorPlanManager : MonoBehaviour
 	{
 		FloorPlanFeature feature = createdFloorPlanFeatures[floorIndex][featureIndex];
 		feature.transform.localPosition = new Vector3(floorPlanMinX[floorIndex] + feature.XOffset * floorPlanDiffX[floorIndex], floorPlanMinY[floorIndex] + feature.YOffset * floorPlanDiffY[floorIndex], 0.0f);
+	}
+
+	private void DestroyFloorPlanFeatures()
+	{
+		for (int i = 0; i < createdFloorPlanFeatures.Count; i++)
+		{
+			for (int j = 0; j < createdFloorPlanFeatures[i].Count; j++)
+			{
+				if (createdFloorPlanFeatures[i][j] != null)
+				{
+					Destroy(createdFloorPlanFeatures[i][j].gameObject);
+				}
+			}
+			createdFloorPlanFeatures[i].Clear();
+		}
+		createdFloorPlanFeatures.Clear();
 	}
 
 	private void HideFloorPlanFeatures()
