@@ -5,9 +5,6 @@ using Xunit;
 [Collection("engine")]
 public class AgentTests
 {
-    static string Link(TourServer server, string more = "") =>
-        $"viewer://open?baseUrl={Uri.EscapeDataString(server.BaseUrl)},startViewPoint=1,referer=Agent{more}";
-
     [Fact]
     public void UpdatesGoToTheAgentAndAnswerBReloadsTheTour()
     {
@@ -23,7 +20,7 @@ public class AgentTests
         using var server = new TourServer(tour);
         int updates = 0;
         server.Answer = path => path.StartsWith("/tour/Update?") ? (Interlocked.Increment(ref updates) == 3 ? "B" : "A") : null;
-        using var app = new TestApp(Link(server));
+        using var app = new TestApp(Steps.Link(server, 1));
         app.Onboard();
         app.WaitFor(app.ViewpointShown);
         var first = Navigation.Inst;
@@ -48,7 +45,7 @@ public class AgentTests
     {
         using var server = new TourServer(TourServer.BundledTour);
         string code = "agent-" + Guid.NewGuid().ToString("N");
-        using var app = new TestApp(Link(server, ",connectCode=" + code));
+        using var app = new TestApp(Steps.Link(server, 1) + ",connectCode=" + code);
         List<string> Sent() { lock (PubNub.Channels) return PubNub.Channels.TryGetValue(code, out var l) ? l.ConvertAll(m => m.ToString()) : new List<string>(); }
         app.Onboard();
         app.WaitFor(app.ViewpointShown);

@@ -86,7 +86,7 @@ public class FloorPlanTests
         using var server = new TourServer(TourServer.BundledTour);
         var gate = new ManualResetEventSlim();
         server.Answer = path => { if (path.Contains("/floorplans/")) gate.Wait(20000); return null; };
-        using var app = new TestApp("viewer://open?baseUrl=" + Uri.EscapeDataString(server.BaseUrl) + ",startViewPoint=1");
+        using var app = new TestApp(Steps.Link(server, 1));
         app.Onboard();
         app.WaitFor(() => server.Count("/floorplans/") > 0);
         Assert.Equal(DownloadStatus.STATUS_DOWNLOADING, ((DownloadManager)Player.Find("DownloadManager", 0)).GetFloorPlanStatus("ground"));

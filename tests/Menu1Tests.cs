@@ -77,13 +77,13 @@ public class Menu1Tests
     public void LinksOpenMoveOrReloadAndBackReturnsToMenuThenWelcome()
     {
         using var first = new TourServer(TourServer.BundledTour);
-        using var app = new TestApp(Link(first, 2), menu1: true);
+        using var app = new TestApp(Steps.Link(first, 2), menu1: true);
         using var second = new TourServer(CopyTour(Path.Combine(app.Data, "Second"), "Second room"));
         app.WaitFor(() => app.ViewpointShown() && Navigation.Inst.currentViewPoint.fpv_id == 2);
-        app.Player.Press("ViewerMenu1.OpenFromURL", Link(first, 3));
+        app.Player.Press("ViewerMenu1.OpenFromURL", Steps.Link(first, 3));
         app.WaitFor(() => app.ViewpointShown() && Navigation.Inst.currentViewPoint.fpv_id == 3);
         Assert.Equal(1, first.Count("tourData.json"));
-        app.Player.Press("ViewerMenu1.OpenFromURL", Link(second, 1));
+        app.Player.Press("ViewerMenu1.OpenFromURL", Steps.Link(second, 1));
         Open(app, "Second room", "look");
         app.Player.Back();
         app.Player.Frames(1);
@@ -92,7 +92,4 @@ public class Menu1Tests
         app.Player.Back();
         Assert.True(app.Shows("text Title \"Welcome\""));
     }
-
-    static string Link(TourServer server, int viewPoint) =>
-        $"viewer://open?baseUrl={Uri.EscapeDataString(server.BaseUrl)},startViewPoint={viewPoint},referer=Agent";
 }
