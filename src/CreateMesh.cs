@@ -76,14 +76,20 @@ public class CreateMesh : MonoBehaviour
 		}
 
 		// активация меша
+		// 16-bit indices reach only 65535 vertices, that is 255 divisions.
+		if (vertices.Length > 65535)
+		{
+			mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+		}
 		mesh.vertices = vertices;
 		mesh.uv = uvs;
 		mesh.triangles = triangles;
 		// всегда видим (границы не отсекаются камерой)
 		if (alwaysVisible)
 		{
-			// Huge bounds keep the mesh from being culled by the camera.
-			mesh.bounds = new Bounds(transform.position, new Vector3(float.MaxValue, float.MaxValue, float.MaxValue));
+			// Huge bounds keep the mesh from being culled by the camera; they stay finite when the
+			// renderer transforms them.
+			mesh.bounds = new Bounds(transform.position, new Vector3(100000f, 100000f, 100000f));
 		}
 
 		GetComponent<MeshFilter>().mesh = mesh;

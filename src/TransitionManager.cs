@@ -60,7 +60,7 @@ public class TransitionManager : MonoBehaviour
                 DoFade(isFadingOut ? 0 : 1);
 
                 //We need to make sure the last large change happens when we are transitions from 0.0f or 1.0f so we dont see it if fadeDuration is too small
-                if (lastFade == 0 || lastFade == 1)
+                if (lastFade == (isFadingOut ? 0 : 1))
                 {
                     // The mid step only runs once the last frame shown was fully faded out, so the
                     // scene swap is hidden.

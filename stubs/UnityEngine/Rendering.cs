@@ -111,6 +111,7 @@ namespace UnityEngine
         public Vector2[] uv { get; set; }
         public int[] triangles { get; set; }
         public Bounds bounds { get; set; }
+        public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
         public void Clear() { vertices = null; uv = null; triangles = null; }
     }
 
@@ -263,4 +264,9 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance) =>
             Raycast(new Ray(origin, direction), out hit, maxDistance, DefaultRaycastLayers);
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
 }
