@@ -547,8 +547,6 @@ public class CubeEnvironmentManager : MonoBehaviour
             {
                 if (vpd.hotspots[i].vh_action == "move")
                 {
-                    assignedCached.Add(vpd.hotspots[i].vh_data);
-
                     bool foundPath = false;
                     for (int j = 0; j < fpd.Count; j++)
                     {
@@ -569,7 +567,12 @@ public class CubeEnvironmentManager : MonoBehaviour
                             break;
                         }
                     }    
-                    assignedToCached.Add(false);
+                    // A viewpoint that no floor plan lists has no path and is not cached.
+                    if (foundPath)
+                    {
+                        assignedCached.Add(vpd.hotspots[i].vh_data);
+                        assignedToCached.Add(false);
+                    }
                 }
             }
         }
@@ -1345,9 +1348,11 @@ public class CubeEnvironmentManager : MonoBehaviour
     /// </summary>
     public void Reset()
     {
-        // Pending data switches are dropped first, because they refer to cache entries destroyed
-        // below.
+        // Pending data switches, outstanding loads and download waits are dropped first, because
+        // they refer to cache entries destroyed below.
         dataSwitch.Clear();
+        outstandingLoads.Clear();
+        downloadWait.Clear();
 
         // clean up
         for (int i = 0; i < createdMeshes.Count; i++)
@@ -1389,9 +1394,28 @@ public class CubeEnvironmentManager : MonoBehaviour
         createdVRSingleMeshMaterials.Clear();
         currentMaterial.Clear();
 
-        pedestalMaterial.mainTexture = null;
-        Destroy(pedestalMaterial);
-        Destroy(createdPedestalTexture);
+        for (int i = 0; i < createdLod1Textures.Count; i++)
+        {
+            Destroy(createdLod1Textures[i]);
+        }
+        createdLod1Textures.Clear();
+
+        for (int i = 0; i < createdLod0Textures.Count; i++)
+        {
+            Destroy(createdLod0Textures[i]);
+        }
+        createdLod0Textures.Clear();
+
+        // A tour without a pedestal image has no pedestal.
+        if (pedestal != null)
+        {
+            Destroy(pedestal.gameObject);
+            pedestalMaterial.mainTexture = null;
+            Destroy(pedestalMaterial);
+            Destroy(createdPedestalTexture);
+        }
+        loadedCount = 0;
+        LoadedPedestal = false;
 
         for (int i = 0; i < viewPointCache.Count; i++)
         {
@@ -1511,6 +1535,10 @@ public class CubeEnvironmentManager : MonoBehaviour
             WWWLoader.Inst.LoadBytes(baseURL + name_on_floor_cap_hover , 6, LoadedPedestalBytes);
             WWWLoader.Inst.LoadBytes(baseURL + name_off_none_floor_cap_hover , 7, LoadedPedestalBytes);
             WWWLoader.Inst.LoadBytes(baseURL + name_off_none , 8, LoadedPedestalBytes);
+        }
+        else
+        {
+            LoadedPedestal = true;
         }
     }
 
@@ -1715,6 +1743,12 @@ public class CubeEnvironmentManager : MonoBehaviour
                         createdVRSingleMeshMaterials[createdVRSingleMeshMaterials.Count - 1].SetTexture("_MainTex", tex);
                         createdVRDualMeshMaterials[createdVRDualMeshMaterials.Count - 1].SetTexture("_MainTex", tex);
 
+                        // The LOD1 texture is the dual material's second image, blended in by _Weight.
+                        Texture2D lod1Tex = new Texture2D(8, 8, TextureFormat.RGB24, false);
+                        lod1Tex.wrapMode = TextureWrapMode.Clamp;
+                        createdLod1Textures.Add(lod1Tex);
+                        createdVRDualMeshMaterials[createdVRDualMeshMaterials.Count - 1].SetTexture("_BlendTex", lod1Tex);
+
                         _3dMesh.gameObject.layer = layer.GetGameObjectLayer();
                         _3dMesh.transform.localPosition = position;
                         _3dMesh.transform.localRotation = Quaternion.Euler(vecRot);
@@ -1821,7 +1855,8 @@ public class CubeEnvironmentManager : MonoBehaviour
             return;
         }
 
-        for (int i = 0; i < CubeEnvironmentManager.numSides; i++)
+        // Bytes that come after a Reset find no materials until the next Initialise.
+        for (int i = 0; i < createdVRFloorPlanMaterials.Count; i++)
         {
             // Each side gets its own texture decoded from the same bytes.
             Texture2D texture = new Texture2D(8, 8);
@@ -1864,6 +1899,8 @@ public class CubeEnvironmentManager : MonoBehaviour
         {
             outstandingLoads.Clear();
         }
+        // Waits for the cleared loads would take the downloads that new waits are for.
+        downloadWait.Clear();
         replaced = false;
         TempLoadedEnvironment = false;
         tempLoadedFaces = 0;
@@ -1871,9 +1908,9 @@ public class CubeEnvironmentManager : MonoBehaviour
         // remove unnecessary viewpoints from the cache, e.g., LOD1 viewpoints
         // first return a list of LOD1 ids
         List<LoadIds> loadIds = RemoveFromCache(fpd, vpd);
-        // A cached copy of the target is dropped, so its LOD0 is loaded again through LoadLOD0 and
-        // counted for the loading percentage.
-        int index = ViewPointDataCached(vpd.fpv_id.ToString());
+        // A cached copy of the target, whole or partly loaded, is dropped, so its LOD0 is loaded
+        // again through LoadLOD0 and counted for the loading percentage.
+        int index = GetCacheId(vpd.fpv_id.ToString());
         if (index != -1)
         {
             RemoveFromCache(index);
@@ -1881,6 +1918,9 @@ public class CubeEnvironmentManager : MonoBehaviour
 
         // start with level of detail 0 first
         index = LoadLOD0(persistantViewPointBaseURL, vpd.fpv_id.ToString(), vpd.fpv_mode);
+
+        // then the first level of detail of the neighbours
+        LoadCache(persistantViewPointBaseURL, loadIds, vpd.fpv_mode);
     }
 
     /// <summary>
@@ -1893,7 +1933,7 @@ public class CubeEnvironmentManager : MonoBehaviour
     public void Replace(string persistantViewPointBaseURL, ViewPointData vpd, Action<Action> checkLoadComplete, Action onLoadComplete)
     {
         // The pedestal exists only if Initialise found a pedestal image.
-        if (!pedestal.gameObject.activeSelf)
+        if (pedestal != null && !pedestal.gameObject.activeSelf)
         {
             pedestal.gameObject.SetActive(true);
         }
@@ -2020,12 +2060,9 @@ public class CubeEnvironmentManager : MonoBehaviour
                 cacheId = GetCacheId(viewpointId);
                 TextureCache tc = new TextureCache();
                 tc.faceId = face;
-                // Raw bytes are kept in the cache only for LOD0 faces. LOD1 bytes arriving here
-                // are applied directly when the viewpoint is live.
-                if (lod0Load)
-                {
-                    tc.textureData = bytes;
-                }
+                // Raw bytes are kept in the cache for every face, as UpdateDataSwitch keeps them.
+                // LOD1 bytes arriving here are also applied directly when the viewpoint is live.
+                tc.textureData = bytes;
                 tc.eye = eye;
                 viewPointCache[cacheId].lods[lod].textures.Add(tc);
                 if (lod0Load)
@@ -2364,7 +2401,7 @@ public class CubeEnvironmentManager : MonoBehaviour
     /// </summary>
     private void UpdatePedestalImage()
     {
-        if (updatePedestalImage)
+        if (updatePedestalImage && createdPedestalTexture != null)
         {
             updatePedestalImage = false;
 

@@ -229,7 +229,12 @@ public class Navigation : MonoBehaviour {
         float yawBase = yawY;
 
         if (!string.IsNullOrEmpty(currentOverrideYaw)) {
-            yawY = float.Parse(currentOverrideYaw);
+            // Read as links write it, whatever the device's locale; a yaw that does not read keeps
+            // the viewpoint's own.
+            float overrideYaw;
+            if (float.TryParse(currentOverrideYaw, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out overrideYaw)) {
+                yawY = overrideYaw;
+            }
             currentOverrideYaw = string.Empty;
         }
 

@@ -83,7 +83,7 @@ public class ViewerTests
         using var second = new TourServer(TourServer.BundledTour);
         using var first = new TourServer(TourServer.BundledTour);
         string url = $"{{\"vh_id\": \"8\", \"vh_viewpoint_id\": 1, \"vh_x\": 0.4, \"vh_y\": 0.55, \"vh_icon\": 2, \"vh_action\": \"URL\", " +
-            $"\"vh_data\": \"{second.BaseUrl}/index.html?startViewPoint=3&startYaw=45\"}}";
+            $"\"vh_data\": \"{second.BaseUrl}/index.html?startViewPoint=3&startYaw=44.6\"}}";
         string json = Steps.TourData("\"sampletour\"", "\"urltour\"", "\"vh_data\": \"2\"}]", "\"vh_data\": \"2\"}, " + url + "]");
         first.Answer = p => p == "/tour/tourData.json" ? json : null;
         using var app = new TestApp(Steps.Link(first, 4));
@@ -100,11 +100,49 @@ public class ViewerTests
 
         app.Player.Press("ViewerManager.SwitchViewMode");
         Steps.LookAt(app, "Hotspot(Clone)", 1);
-        Steps.Arrive(app, 3);
+        // On a phone set to a comma locale the link's yaw reads all the same.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try { Steps.Arrive(app, 3); } finally { CultureInfo.CurrentCulture = culture; }
+        // The new tour's pedestal alone, showing its caption on.
+        Assert.Contains("#b4dcb4", Steps.Line(app, "Pedestal(Clone)"));
+        Assert.Equal(1, app.Count("spot InfoSpot"));
         app.Player.Press("ViewerManager.SwitchViewMode");
         Assert.Equal(45, Steps.View(app)[0]);
         Assert.Equal(12, second.Count("/tour/viewpoints/3/"));
         Assert.True(File.Exists(Path.Combine(app.Data, "Cache", "sampletour", "viewpoints", "3", "L1_0.jpg")));
+    }
+
+    [Fact]
+    public void ATourWithoutAPedestalImageAndAHotspotToAViewpointNoPlanListsOpensAndAUrlHotspotLeavesIt()
+    {
+        using var second = new TourServer(TourServer.BundledTour);
+        using var first = new TourServer(TourServer.BundledTour);
+        string json = Steps.TourData("\"pedestalImage\": \"default\"", "\"pedestalImage\": \"\"", "\"vh_data\": \"2\"}]",
+            "\"vh_data\": \"2\"}, {\"vh_id\": \"9\", \"vh_viewpoint_id\": 1, \"vh_x\": 0.1, \"vh_y\": 0.5, \"vh_icon\": 1, \"vh_action\": \"move\", \"vh_data\": \"9\"}]");
+        first.Answer = p => p == "/tour/tourData.json" ? json : null;
+        using var app = new TestApp(Steps.Link(first, 1));
+        app.Onboard();
+        app.WaitFor(app.ViewpointShown);
+        Assert.False(app.Shows("Pedestal(Clone)"));
+        app.Player.Press("Navigation.LoadFeatureSpot", "URL " + second.BaseUrl + "/index.html?startViewPoint=2");
+        Steps.Arrive(app, 2);
+        Assert.True(app.Shows("Pedestal(Clone)"));
+    }
+
+    [Fact]
+    public void AMoveToAViewpointWhoseImagesAreStillComingShowsItWhenTheyArrive()
+    {
+        using var server = new TourServer(TourServer.BundledTour);
+        var gate = new ManualResetEventSlim();
+        server.Answer = path => { if (path.Contains("/viewpoints/2/")) gate.Wait(20000); return null; };
+        using var app = new TestApp(Steps.Link(server, 1));
+        app.Onboard();
+        app.WaitFor(app.ViewpointShown);
+        app.Player.Press("Navigation.LoadFeatureSpot", "move 2");
+        app.Player.Wait(1);
+        gate.Set();
+        Steps.Arrive(app, 2);
     }
 
     [Fact]
