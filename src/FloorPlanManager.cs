@@ -770,8 +770,9 @@ public class FloorPlanManager : MonoBehaviour
 					break;
 				}
 			}
-			// An unknown floor id leaves the current floor shown.
-			if (newFloorIndex != -1)
+			// An unknown floor id, or a floor whose image has not loaded yet, leaves the current
+			// floor shown.
+			if (newFloorIndex != -1 && newFloorIndex < floorPlanHeight.Count && floorPlanHeight[newFloorIndex] > 0)
 			{
 				Image imageComponent = floorPlan.GetComponent<Image>();
 				// The image is hidden while its sprite and size are swapped, then shown again once
@@ -795,8 +796,6 @@ public class FloorPlanManager : MonoBehaviour
 					createdFloorPlanButtonBackgroundMaterials[currentFloorIndex].color = new Color32(38, 58, 54, 255);
 				}
 				
-				// Before the floor's image has loaded, its width and height are still 0 and its
-				// sprite and texture are still null.
 				floorPlan.sizeDelta = new Vector2(floorPlanWidth[currentFloorIndex], floorPlanHeight[currentFloorIndex]);
 				imageComponent.sprite = createdFloorPlanSprites[currentFloorIndex];
 				
@@ -1132,9 +1131,8 @@ public class FloorPlanManager : MonoBehaviour
 			currentDPAngle = 0.0f;
 			showReticle = false;
 			int newFloorPlanSpotIndex = -1;
-			// This indexes by currentFloorIndex without checking it. Interaction must only be
-			// turned on after a floor has been shown.
-			for (int i = 0; i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
+			// Until a floor has been shown there are no spots to test, only the buttons.
+			for (int i = 0; currentFloorIndex != -1 && i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
 			{
 				if (createdFloorPlanSpots[currentFloorIndex][i].gameObject.activeInHierarchy)
 				{

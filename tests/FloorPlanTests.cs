@@ -96,6 +96,44 @@ public class FloorPlanTests
         app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
         Assert.Equal(new[] { "(-24.0, 0.0, 0.0)", "(408.0, 0.0, 0.0)" }, Markers(app));
     }
+
+    [Fact]
+    public void APlanOpenedBeforeItsImagesArriveShowsTheViewpointsFloorWhenTheyDo()
+    {
+        using var server = new TourServer(TourServer.BundledTour);
+        var gate = new ManualResetEventSlim();
+        server.Answer = path => { if (path.Contains("/floorplans/")) gate.Wait(20000); return null; };
+        using var app = new TestApp(Steps.Link(server, 1));
+        app.Onboard();
+        app.WaitFor(app.ViewpointShown);
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        app.WaitFor(() => app.Shows("image FloorPlanButton"));
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        gate.Set();
+        app.WaitFor(() => Markers(app).Length > 0);
+        Assert.True(app.Shows("image FloorPlan 64x64"));
+        Assert.Equal(new[] { "(-24.0, 0.0, 0.0)", "(408.0, 0.0, 0.0)" }, Markers(app));
+    }
+
+    [Fact]
+    public void ATourThatIgnoresItsPlanStillOpensAndLeavesItInTheHeadsetAndFlat()
+    {
+        using var server = new TourServer(TourServer.BundledTour);
+        string json = Steps.TourData("\"ignoreFloorPlan\": false", "\"ignoreFloorPlan\": true");
+        server.Answer = p => p == "/tour/tourData.json" ? json : null;
+        using var app = new TestApp(Steps.Link(server, 1));
+        app.Onboard();
+        app.WaitFor(app.ViewpointShown);
+        Gaze(app, "spot FloorPlanSpot", 1.6f);
+        app.WaitFor(() => app.Shows("text ExitButton"));
+        Gaze(app, "text ExitButton", 1.6f);
+        app.WaitFor(() => !app.Shows("text ExitButton"));
+
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
+        app.Player.Press("FloorPlanManager.OnFloorPlanMenuExitPressed");
+        Assert.True(app.Shows("image FloorPlanButton"));
+    }
 }
 
 [Collection("engine")]

@@ -40,20 +40,26 @@ public sealed class TourServer : IDisposable
         {
             HttpListenerContext ctx;
             try { ctx = await listener.GetContextAsync(); } catch { return; }
-            string path = Uri.UnescapeDataString(ctx.Request.RawUrl ?? "");
-            Requests.Enqueue(path);
-            byte[] body = null;
-            string answer = Answer(path);
-            if (answer != null) body = System.Text.Encoding.UTF8.GetBytes(answer);
-            else if (path.StartsWith("/tour/"))
-            {
-                string file = Path.Combine(root, path.Substring(6).Split('?')[0]);
-                if (File.Exists(file)) body = File.ReadAllBytes(file);
-            }
-            ctx.Response.StatusCode = body == null ? 404 : 200;
-            if (body != null) await ctx.Response.OutputStream.WriteAsync(body);
-            ctx.Response.Close();
+            _ = Task.Run(() => Serve(ctx));
         }
+    }
+
+    /// <summary>Each request is served on its own, so a path that Answer holds holds no other.</summary>
+    async Task Serve(HttpListenerContext ctx)
+    {
+        string path = Uri.UnescapeDataString(ctx.Request.RawUrl ?? "");
+        Requests.Enqueue(path);
+        byte[] body = null;
+        string answer = Answer(path);
+        if (answer != null) body = System.Text.Encoding.UTF8.GetBytes(answer);
+        else if (path.StartsWith("/tour/"))
+        {
+            string file = Path.Combine(root, path.Substring(6).Split('?')[0]);
+            if (File.Exists(file)) body = File.ReadAllBytes(file);
+        }
+        ctx.Response.StatusCode = body == null ? 404 : 200;
+        if (body != null) await ctx.Response.OutputStream.WriteAsync(body);
+        ctx.Response.Close();
     }
 
     public void Dispose() { listener.Stop(); listener.Close(); }
