@@ -588,7 +588,7 @@ public class FloorPlanManager : MonoBehaviour
 
 		for (int i = 0; i < createdFloorPlanButtons.Count; i++)
 		{
-			Destroy(createdFloorPlanButtons[i]);
+			Destroy(createdFloorPlanButtons[i].gameObject);
 		}
 		createdFloorPlanButtons.Clear();
 		for (int i = 0; i < createdFloorPlanButtonBackgroundMaterials.Count; i++)
