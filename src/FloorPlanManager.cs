@@ -1171,6 +1171,16 @@ public class FloorPlanManager : MonoBehaviour
 				currentFloorPlanSpotIndex = newFloorPlanSpotIndex;
 				currentFloorPlanSpotTime = floorPlanSpotActivationTime;
 				
+				if (currentFloorPlanButtonIndex == 0)
+				{
+					exitButton.color = new Color(1.0f, 1.0f, 1.0f);
+					exitButtonBackgroundMaterial.color = new Color32(38, 58, 54, 255);
+				}
+				else if (currentFloorPlanButtonIndex != -1)
+				{
+					createdFloorPlanButtons[currentFloorPlanButtonIndex - 1].color = new Color(1.0f, 1.0f, 1.0f);
+					createdFloorPlanButtonBackgroundMaterials[currentFloorPlanButtonIndex - 1].color = new Color32(38, 58, 54, 255);
+				}
 				currentFloorPlanButtonIndex = -1;
 				
 				if (currentFloorPlanSpotIndex != -1)
