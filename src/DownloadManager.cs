@@ -331,6 +331,11 @@ public class DownloadManager : MonoBehaviour
 			floorPlans[floorplanId] = DownloadStatus.STATUS_DOWNLOADED;
 			floorPlanManager.Downloaded(bytes, floorplanId);
 		}
+		else
+		{
+			floorPlans[floorplanId] = DownloadStatus.STATUS_UNKNOWN;
+			floorPlanManager.Downloaded(downloadBytes, floorplanId);
+		}
 	}
 
 	/// <summary>
