@@ -942,7 +942,7 @@ public class FloorPlanManager : MonoBehaviour
 			
 		createdFloorPlanSpotMaterials[floorPlanIndex][floorPlanFeatureIndex].SetTexture("_MainTex", featureTexture);
 		float aspectX = (float)featureTexture.width / featureTexture.height;
-		createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f, floorIconSize * 2.0f * aspectX, 1.0f);
+		createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f * aspectX, floorIconSize * 2.0f, 1.0f);
 
 		// LoadedFloorPlanFeatureBytes uses the same counter and adds one per call. Mixing the two
 		// paths on one tour changes when the total is reached.
@@ -982,7 +982,7 @@ public class FloorPlanManager : MonoBehaviour
 
 			createdFloorPlanSpotMaterials[floorPlanIndex][floorPlanFeatureIndex].SetTexture("_MainTex", tempTexture);
 			float aspectX = (float)tempTexture.width / tempTexture.height;
-			createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f, floorIconSize * 2.0f * aspectX, 1.0f);
+			createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f * aspectX, floorIconSize * 2.0f, 1.0f);
 			
 			numFloorPlanFeaturesLoaded++;
 		}
