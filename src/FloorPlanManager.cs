@@ -588,7 +588,7 @@ public class FloorPlanManager : MonoBehaviour
 
 		for (int i = 0; i < createdFloorPlanButtons.Count; i++)
 		{
-			Destroy(createdFloorPlanButtons[i]);
+			Destroy(createdFloorPlanButtons[i].gameObject);
 		}
 		createdFloorPlanButtons.Clear();
 		for (int i = 0; i < createdFloorPlanButtonBackgroundMaterials.Count; i++)
@@ -770,8 +770,9 @@ public class FloorPlanManager : MonoBehaviour
 					break;
 				}
 			}
-			// An unknown floor id leaves the current floor shown.
-			if (newFloorIndex != -1)
+			// An unknown floor id, or a floor whose image has not loaded yet, leaves the current
+			// floor shown.
+			if (newFloorIndex != -1 && newFloorIndex < floorPlanHeight.Count && floorPlanHeight[newFloorIndex] > 0)
 			{
 				Image imageComponent = floorPlan.GetComponent<Image>();
 				// The image is hidden while its sprite and size are swapped, then shown again once
@@ -795,8 +796,6 @@ public class FloorPlanManager : MonoBehaviour
 					createdFloorPlanButtonBackgroundMaterials[currentFloorIndex].color = new Color32(38, 58, 54, 255);
 				}
 				
-				// Before the floor's image has loaded, its width and height are still 0 and its
-				// sprite and texture are still null.
 				floorPlan.sizeDelta = new Vector2(floorPlanWidth[currentFloorIndex], floorPlanHeight[currentFloorIndex]);
 				imageComponent.sprite = createdFloorPlanSprites[currentFloorIndex];
 				
@@ -943,7 +942,7 @@ public class FloorPlanManager : MonoBehaviour
 			
 		createdFloorPlanSpotMaterials[floorPlanIndex][floorPlanFeatureIndex].SetTexture("_MainTex", featureTexture);
 		float aspectX = (float)featureTexture.width / featureTexture.height;
-		createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f, floorIconSize * 2.0f * aspectX, 1.0f);
+		createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f * aspectX, floorIconSize * 2.0f, 1.0f);
 
 		// LoadedFloorPlanFeatureBytes uses the same counter and adds one per call. Mixing the two
 		// paths on one tour changes when the total is reached.
@@ -983,7 +982,7 @@ public class FloorPlanManager : MonoBehaviour
 
 			createdFloorPlanSpotMaterials[floorPlanIndex][floorPlanFeatureIndex].SetTexture("_MainTex", tempTexture);
 			float aspectX = (float)tempTexture.width / tempTexture.height;
-			createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f, floorIconSize * 2.0f * aspectX, 1.0f);
+			createdFloorPlanSpots[floorPlanIndex][floorPlanFeatureIndex].transform.localScale = new Vector3(floorIconSize * 2.0f * aspectX, floorIconSize * 2.0f, 1.0f);
 			
 			numFloorPlanFeaturesLoaded++;
 		}
@@ -1132,9 +1131,8 @@ public class FloorPlanManager : MonoBehaviour
 			currentDPAngle = 0.0f;
 			showReticle = false;
 			int newFloorPlanSpotIndex = -1;
-			// This indexes by currentFloorIndex without checking it. Interaction must only be
-			// turned on after a floor has been shown.
-			for (int i = 0; i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
+			// Until a floor has been shown there are no spots to test, only the buttons.
+			for (int i = 0; currentFloorIndex != -1 && i < createdFloorPlanSpots[currentFloorIndex].Count; i++)
 			{
 				if (createdFloorPlanSpots[currentFloorIndex][i].gameObject.activeInHierarchy)
 				{
@@ -1173,6 +1171,16 @@ public class FloorPlanManager : MonoBehaviour
 				currentFloorPlanSpotIndex = newFloorPlanSpotIndex;
 				currentFloorPlanSpotTime = floorPlanSpotActivationTime;
 				
+				if (currentFloorPlanButtonIndex == 0)
+				{
+					exitButton.color = new Color(1.0f, 1.0f, 1.0f);
+					exitButtonBackgroundMaterial.color = new Color32(38, 58, 54, 255);
+				}
+				else if (currentFloorPlanButtonIndex != -1)
+				{
+					createdFloorPlanButtons[currentFloorPlanButtonIndex - 1].color = new Color(1.0f, 1.0f, 1.0f);
+					createdFloorPlanButtonBackgroundMaterials[currentFloorPlanButtonIndex - 1].color = new Color32(38, 58, 54, 255);
+				}
 				currentFloorPlanButtonIndex = -1;
 				
 				if (currentFloorPlanSpotIndex != -1)
