@@ -94,12 +94,13 @@ public class MetaDataManager : MonoBehaviour {
                 material.color = a;
                 reset = true;
             
-                // At the end of the fade, UpdateMetaData flips the shown flag off, then full alpha
-                // is restored so the next show starts opaque.
+                // At the end of the fade the shown flag is turned off, so a caption hidden meanwhile
+                // stays hidden, then full alpha is restored so the next show starts opaque.
                 if (currentTime >= (viewTime + fadeTime)) {
                     currentView = false;
                     currentTime = 0f;
-                    UpdateMetaData();
+                    showMetaData[currentViewPoint] = false;
+                    UpdateMetaDataDisplay();
                     a = textMeshPro.color;
                     a.a = 1f;
                     textMeshPro.color = a;

@@ -135,6 +135,18 @@ public class ViewerTests
     }
 
     [Fact]
+    public void BackAtAVisitedViewpointItsCaptionStaysHiddenWhenTheLastTimerEnds()
+    {
+        using var app = Steps.OpenBundled();
+        Steps.LookAt(app, "Hotspot(Clone)");
+        Steps.Arrive(app, 2);
+        Steps.LookAt(app, "Hotspot(Clone)");
+        Steps.Arrive(app, 1);
+        app.Player.Wait(5);
+        Assert.False(app.Shows("text Caption"));
+    }
+
+    [Fact]
     public void SwitchViewModeTogglesCamerasLabelsAndInput()
     {
         using var app = Steps.OpenBundled();
