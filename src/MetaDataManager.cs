@@ -130,6 +130,9 @@ public class MetaDataManager : MonoBehaviour {
 
     public void Initialise(TourData tourData) {
 
+        // A tour opened from a hotspot brings its own captions; the last tour's must not stay
+        // under the same viewpoint ids.
+        metaData.Clear();
         foreach (var fp in tourData.floorplans) {
             foreach (var vp in fp.viewpoints) {
                 // Only viewpoints with text get entries, so Load and the display methods must

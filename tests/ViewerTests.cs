@@ -86,6 +86,7 @@ public class ViewerTests
             $"\"vh_data\": \"{second.BaseUrl}/index.html?startViewPoint=3&startYaw=45\"}}";
         string json = Steps.TourData("\"sampletour\"", "\"urltour\"", "\"vh_data\": \"2\"}]", "\"vh_data\": \"2\"}, " + url + "]");
         first.Answer = p => p == "/tour/tourData.json" ? json : null;
+        second.Answer = p => p == "/tour/tourData.json" ? Steps.TourData("<h1>Bedroom</h1>Double bed<br>Garden view", "") : null;
         using var app = new TestApp(Steps.Link(first, 4));
         app.Onboard();
         app.WaitFor(app.ViewpointShown);
@@ -101,6 +102,8 @@ public class ViewerTests
         app.Player.Press("ViewerManager.SwitchViewMode");
         Steps.LookAt(app, "Hotspot(Clone)", 1);
         Steps.Arrive(app, 3);
+        // The second tour's viewpoint 3 has no text: the first tour's caption for it does not show.
+        Assert.False(app.Shows("text Caption"));
         app.Player.Press("ViewerManager.SwitchViewMode");
         Assert.Equal(45, Steps.View(app)[0]);
         Assert.Equal(12, second.Count("/tour/viewpoints/3/"));
