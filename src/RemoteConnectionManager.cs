@@ -19,7 +19,7 @@ public class RemoteConnectionManager : MonoBehaviour {
     {
         // Sends radians with yaw as 360 minus Unity yaw and pitch negated; yaw 90 degrees gives
         // about 4.712.
-        string strMessage = string.Format("{{ \"name\":\"rotate\", \"yaw\": {0}, \"pitch\": {1} }}", (360.0f - unityYawDeg) * Mathf.Deg2Rad, (-unityPitchDeg) * Mathf.Deg2Rad);
+        string strMessage = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{ \"name\":\"rotate\", \"yaw\": {0}, \"pitch\": {1} }}", (360.0f - unityYawDeg) * Mathf.Deg2Rad, (-unityPitchDeg) * Mathf.Deg2Rad);
         PublishMessage(strMessage);
     }
 

@@ -105,7 +105,7 @@ public class ViewerManager : MonoBehaviour
                 // Sends the tour id, viewpoint id, floor plan flag, camera rotation quaternion x,
                 // y, z, w and the device id as comma-separated values after a single question
                 // mark.
-                var data = string.Format("{0}/Update?{1},{2},{3},{4},{5},{6},{7},{8}", agentURL, Navigation.Inst.tourData.property.vp_id, Navigation.Inst.currentViewPoint.fpv_id, Navigation.Inst.showVRFloorPlan,
+                var data = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}/Update?{1},{2},{3},{4},{5},{6},{7},{8}", agentURL, Navigation.Inst.tourData.property.vp_id, Navigation.Inst.currentViewPoint.fpv_id, Navigation.Inst.showVRFloorPlan,
                     transformTarget.rotation.x, transformTarget.rotation.y, transformTarget.rotation.z, transformTarget.rotation.w, SystemInfo.deviceUniqueIdentifier);
             
                 var www = UnityWebRequest.Get(data);

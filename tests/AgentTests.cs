@@ -1,10 +1,17 @@
+using System.Globalization;
+using Newtonsoft.Json.Linq;
 using PubNubAPI;
 using UnityEngine;
 using Xunit;
 
+/// <summary>On a device whose locale writes decimals with a comma (the engine runs on the test's thread).</summary>
 [Collection("engine")]
-public class AgentTests
+public class AgentTests : IDisposable
 {
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
+    public AgentTests() => CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+    public void Dispose() => CultureInfo.CurrentCulture = culture;
+
     [Fact]
     public void UpdatesGoToTheAgentAndAnswerBReloadsTheTour()
     {
@@ -20,7 +27,8 @@ public class AgentTests
         using var server = new TourServer(tour);
         int updates = 0;
         server.Answer = path => path.StartsWith("/tour/Update?") ? (Interlocked.Increment(ref updates) == 3 ? "B" : "A") : null;
-        using var app = new TestApp(Steps.Link(server, 1));
+        // Viewpoint 2 faces 270 degrees: the rotation's parts have decimals.
+        using var app = new TestApp(Steps.Link(server, 2));
         app.Onboard();
         app.WaitFor(app.ViewpointShown);
         var first = Navigation.Inst;
@@ -29,7 +37,7 @@ public class AgentTests
         app.WaitFor(() => updates >= 6);
         var requests = server.Requests.ToList();
         var sent = Enumerable.Range(0, requests.Count).Where(i => requests[i].StartsWith("/tour/Update?")).ToList();
-        Assert.Matches(@"^/tour/Update\?1,1,False(,-?[0-9.E-]+){4}," + SystemInfo.deviceUniqueIdentifier + "$", requests[sent[0]]);
+        Assert.Matches(@"^/tour/Update\?1,2,False(,-?[0-9.E-]+){4}," + SystemInfo.deviceUniqueIdentifier + "$", requests[sent[0]]);
         // After the answer "B" the tour data is fetched again before anything more is sent.
         Assert.Equal("/tour/tourData.json", requests[sent[2] + 1]);
         // "A" changes nothing; the updates go at most fifteen a second.
@@ -58,10 +66,9 @@ public class AgentTests
         app.Player.Wait(0.4f);
         app.Player.Look(93, -12);
         app.Player.Wait(0.4f);
-        var turn = Assert.Single(Sent().FindAll(m => m.Contains("\"rotate\"")));
-        var angles = System.Text.RegularExpressions.Regex.Matches(turn, @"-?[0-9.]+").Select(m => float.Parse(m.Value)).ToList();
-        Assert.Equal(270 * Mathf.Deg2Rad, angles[0], 3);
-        Assert.Equal(-10 * Mathf.Deg2Rad, angles[1], 3);
+        var turn = JObject.Parse(Assert.Single(Sent().FindAll(m => m.Contains("\"rotate\""))));
+        Assert.Equal(270 * Mathf.Deg2Rad, (float)turn["yaw"], 3);
+        Assert.Equal(-10 * Mathf.Deg2Rad, (float)turn["pitch"], 3);
 
         app.Player.Press("Navigation.LoadFeatureSpot", "floorplan False");
         app.Player.Wait(1.5f);
