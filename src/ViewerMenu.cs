@@ -373,6 +373,8 @@ public class ViewerMenu : MonoBehaviour
         // Pairs are separated by commas, not '&'. A pair is used only if it splits into exactly
         // two parts at '='. A value that itself holds '=' is dropped, and unknown keys are
         // skipped. If a key repeats, the later value wins.
+        // A link without a start yaw starts at the viewpoint's own.
+        startYaw = string.Empty;
         var args = parts[1].Split(',');
 
         for (int i = 0; i < args.Length; i++)
@@ -393,7 +395,7 @@ public class ViewerMenu : MonoBehaviour
                 }
                 else if (vals[0] == "startYaw")
                 {
-                    startYaw = string.Empty;
+                    startYaw = vals[1];
                 }
                 else if (vals[0] == "referer")
                 {

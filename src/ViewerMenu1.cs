@@ -99,7 +99,7 @@ public class ViewerMenu1 : MonoBehaviour {
 									}
 									else if(paramSet[0] == "startYaw")
 									{
-										startYaw = String.Empty;
+										startYaw = paramSet[1];
 									}
 									else if(paramSet[0] == "referer")
 									{
@@ -167,6 +167,7 @@ public class ViewerMenu1 : MonoBehaviour {
 
 				MenuLauncher.Inst.baseURI = startUrl + "/";
 				MenuLauncher.Inst.startViewPoint = startViewPoint;
+				MenuLauncher.Inst.startYaw = startYaw;
 				MenuLauncher.Inst.launchedFromMenu = true;
 				if (cam != null && cam.gameObject != null) {
 					cam.gameObject.SetActive (false);
@@ -227,6 +228,7 @@ public class ViewerMenu1 : MonoBehaviour {
 
 		MenuLauncher.Inst.baseURI = startUrl + "/";
 		MenuLauncher.Inst.startViewPoint = startViewPoint;
+		MenuLauncher.Inst.startYaw = startYaw;
 		MenuLauncher.Inst.launchedFromMenu = true;
 		if (cam != null && cam.gameObject != null) {
 			cam.gameObject.SetActive (false);
@@ -486,6 +488,8 @@ public class ViewerMenu1 : MonoBehaviour {
 			string[] parts = arguments.Split( new Char [] { '?'} );
 			if(parts.Length == 2)
 			{
+				// A link without a start yaw starts at the viewpoint's own.
+				startYaw = String.Empty;
 				string[] argSet = parts[1].Split( new Char [] { ','} );
 				for(int i=0; i<argSet.Length; i++)
 				{
@@ -502,7 +506,7 @@ public class ViewerMenu1 : MonoBehaviour {
 						}
 						else if(paramSet[0] == "startYaw")
 						{
-							startYaw = String.Empty;
+							startYaw = paramSet[1];
 						}
 						else if(paramSet[0] == "referer")
 						{

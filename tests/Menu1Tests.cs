@@ -77,9 +77,12 @@ public class Menu1Tests
     public void LinksOpenMoveOrReloadAndBackReturnsToMenuThenWelcome()
     {
         using var first = new TourServer(TourServer.BundledTour);
-        using var app = new TestApp(Steps.Link(first, 2), menu1: true);
+        using var app = new TestApp(Steps.Link(first, 2) + ",startYaw=45", menu1: true);
         using var second = new TourServer(CopyTour(Path.Combine(app.Data, "Second"), "Second room"));
         app.WaitFor(() => app.ViewpointShown() && Navigation.Inst.currentViewPoint.fpv_id == 2);
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        Assert.Equal(45, Steps.View(app)[0]);
+        app.Player.Press("ViewerManager.SwitchViewMode");
         app.Player.Press("ViewerMenu1.OpenFromURL", Steps.Link(first, 3));
         app.WaitFor(() => app.ViewpointShown() && Navigation.Inst.currentViewPoint.fpv_id == 3);
         Assert.Equal(1, first.Count("tourData.json"));

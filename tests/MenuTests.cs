@@ -57,7 +57,7 @@ public class MenuTests
     public void LaunchLinkWaitsForOnboardingThenOpensItsViewpointOverHttp()
     {
         using var server = new TourServer(TourServer.BundledTour);
-        using var app = new TestApp(Link(server.BaseUrl));
+        using var app = new TestApp(Link(server.BaseUrl) + ",startYaw=45");
         Assert.True(app.Shows("panel Welcome") && app.Shows("text RefererText \"Agent\""));
         app.Player.Wait(1);
         Assert.Equal(0, server.Count("tourData.json"));
@@ -65,6 +65,8 @@ public class MenuTests
         app.WaitFor(app.ViewpointShown);
         Assert.Equal(2, Navigation.Inst.currentViewPoint.fpv_id);
         Assert.Equal(1, server.Count("tourData.json"));
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        Assert.Equal(45, Steps.View(app)[0]);
     }
 
     [Fact]
