@@ -672,6 +672,7 @@ public class ViewerMenu : MonoBehaviour
             {
                 CameraManager.Inst.gvrViewer.VRSelected = true;
                 CameraManager.Inst.gvrViewer.ShowSettingsDialog();
+                openIOSQR = false;
             }
 
             CameraManager.Inst.gvrViewer.Recenter();

@@ -51,6 +51,16 @@ public class MenuTests
         Launch(app);
         Assert.Equal(-1, PlayerPrefs.GetInt("configuredViewer"));
         Assert.NotEqual(GvrDeviceProfile.DEVICE_CARDBOARDV2, CameraManager.Inst.gvrViewer.DeviceProfile);
+
+        // The scanner's one-shot marker opens the settings dialog on the next launch only.
+        PlayerPrefs.SetInt("OpenedQR", 1);
+        app.Start();
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { Launch(app); app.Player.Back(); Launch(app); }
+        finally { Console.SetOut(console); }
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(output.ToString(), "settings dialog"));
     }
 
     [Fact]
