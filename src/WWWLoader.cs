@@ -54,7 +54,9 @@ internal class WWWLoader : MonoBehaviour
                 loadCount++;
                 LoadRequest loadReq = null;
 
-                lock (loadRequests)
+                // The same lock as the adders; only this method removes, so the count read above
+                // cannot fall to zero before the lock is taken.
+                lock (loadRequestLock)
                 {
                     loadReq = loadRequests[0];
                     loadRequests.RemoveAt(0);
