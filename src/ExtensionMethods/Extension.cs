@@ -13,8 +13,7 @@ namespace ExtensionMethods
 		{
 			for (int i = 0; i < 32; i++)
 			{
-				// Bit 31 makes the result negative, so a mask holding only layer 31 returns -1.
-				if ((1 << i & mask.value) > 0)
+				if ((1 << i & mask.value) != 0)
 				{
 					return i;
 				}
