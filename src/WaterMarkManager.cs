@@ -72,6 +72,8 @@ public class WaterMarkManager : MonoBehaviour
             return;
         }
 
+        // A second load replaces the image, so the previous sprite and texture go first.
+        Reset();
         Texture2D tex = new Texture2D(8, 8);		//Set size to 8,8 because that's the default size the image will be when it is loaded anyway according to the API documentation. Setting a size isn't mandatory but does prevent a warning.
         tex.wrapMode = TextureWrapMode.Clamp;
         // LoadImage resizes the texture to the decoded image, so tex.width and tex.height below
