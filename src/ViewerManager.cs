@@ -108,7 +108,7 @@ public class ViewerManager : MonoBehaviour
                 var data = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}/Update?{1},{2},{3},{4},{5},{6},{7},{8}", agentURL, Navigation.Inst.tourData.property.vp_id, Navigation.Inst.currentViewPoint.fpv_id, Navigation.Inst.showVRFloorPlan,
                     transformTarget.rotation.x, transformTarget.rotation.y, transformTarget.rotation.z, transformTarget.rotation.w, SystemInfo.deviceUniqueIdentifier);
             
-                var www = UnityWebRequest.Get(data);
+                using var www = UnityWebRequest.Get(data);
                 yield return www.Send();
                 // Failed requests are dropped; the next one is tried after the same delay.
                 if (www.isError)

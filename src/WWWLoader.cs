@@ -310,7 +310,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             // No error check is made here. If the request fails, whatever WWW returns as text is
             // still passed on.
@@ -337,7 +337,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.text;
         }
@@ -361,7 +361,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -384,7 +384,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -406,7 +406,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -428,7 +428,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -450,7 +450,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -477,7 +477,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             // On a failed request, bytes are read before error is checked and are still passed to
             // the callback alongside success = false.
@@ -515,7 +515,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
 
@@ -549,7 +549,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -572,7 +572,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
 
@@ -610,7 +610,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
