@@ -54,7 +54,9 @@ internal class WWWLoader : MonoBehaviour
                 loadCount++;
                 LoadRequest loadReq = null;
 
-                lock (loadRequests)
+                // The same lock as the adders; only this method removes, so the count read above
+                // cannot fall to zero before the lock is taken.
+                lock (loadRequestLock)
                 {
                     loadReq = loadRequests[0];
                     loadRequests.RemoveAt(0);
@@ -308,7 +310,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             // No error check is made here. If the request fails, whatever WWW returns as text is
             // still passed on.
@@ -335,7 +337,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.text;
         }
@@ -359,7 +361,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -382,7 +384,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -404,7 +406,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -426,7 +428,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -448,7 +450,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -475,7 +477,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             // On a failed request, bytes are read before error is checked and are still passed to
             // the callback alongside success = false.
@@ -513,7 +515,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
 
@@ -547,7 +549,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }
@@ -570,7 +572,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
 
@@ -608,7 +610,7 @@ internal class WWWLoader : MonoBehaviour
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
-            WWW www = new WWW(path);
+            using WWW www = new WWW(path);
             yield return www;
             data = www.bytes;
         }

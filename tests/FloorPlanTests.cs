@@ -150,6 +150,8 @@ public class FloorPlanAfterUrlTests
         app.Player.Press("ViewerManager.SwitchViewMode");
         app.Player.Press("Navigation.LoadFeatureSpot", "URL " + second.BaseUrl + "/index.html?startViewPoint=1");
         Steps.Arrive(app, 1);
+        // The new tour's pedestal shows its caption on.
+        Assert.Contains("#b4dcb4", Steps.Line(app, "Pedestal(Clone)"));
         app.Player.Press("FloorPlanManager.OnFloorPlanButtonPressed");
         Assert.True(app.Shows("image FloorPlan 64x64"));
         Assert.Equal(2, app.Count("image FloorPlanMarker(Clone)"));

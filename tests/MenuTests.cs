@@ -51,13 +51,23 @@ public class MenuTests
         Launch(app);
         Assert.Equal(-1, PlayerPrefs.GetInt("configuredViewer"));
         Assert.NotEqual(GvrDeviceProfile.DEVICE_CARDBOARDV2, CameraManager.Inst.gvrViewer.DeviceProfile);
+
+        // The scanner's one-shot marker opens the settings dialog on the next launch only.
+        PlayerPrefs.SetInt("OpenedQR", 1);
+        app.Start();
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { Launch(app); app.Player.Back(); Launch(app); }
+        finally { Console.SetOut(console); }
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(output.ToString(), "settings dialog"));
     }
 
     [Fact]
     public void LaunchLinkWaitsForOnboardingThenOpensItsViewpointOverHttp()
     {
         using var server = new TourServer(TourServer.BundledTour);
-        using var app = new TestApp(Link(server.BaseUrl));
+        using var app = new TestApp(Link(server.BaseUrl) + ",startYaw=45");
         Assert.True(app.Shows("panel Welcome") && app.Shows("text RefererText \"Agent\""));
         app.Player.Wait(1);
         Assert.Equal(0, server.Count("tourData.json"));
@@ -65,6 +75,8 @@ public class MenuTests
         app.WaitFor(app.ViewpointShown);
         Assert.Equal(2, Navigation.Inst.currentViewPoint.fpv_id);
         Assert.Equal(1, server.Count("tourData.json"));
+        app.Player.Press("ViewerManager.SwitchViewMode");
+        Assert.Equal(45, Steps.View(app)[0]);
     }
 
     [Fact]

@@ -86,6 +86,7 @@ public class ViewerTests
             $"\"vh_data\": \"{second.BaseUrl}/index.html?startViewPoint=3&startYaw=44.6\"}}";
         string json = Steps.TourData("\"sampletour\"", "\"urltour\"", "\"vh_data\": \"2\"}]", "\"vh_data\": \"2\"}, " + url + "]");
         first.Answer = p => p == "/tour/tourData.json" ? json : null;
+        second.Answer = p => p == "/tour/tourData.json" ? Steps.TourData("<h1>Bedroom</h1>Double bed<br>Garden view", "") : null;
         using var app = new TestApp(Steps.Link(first, 4));
         app.Onboard();
         app.WaitFor(app.ViewpointShown);
@@ -104,8 +105,10 @@ public class ViewerTests
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
         try { Steps.Arrive(app, 3); } finally { CultureInfo.CurrentCulture = culture; }
-        // The new tour's pedestal alone, showing its caption on.
-        Assert.Contains("#b4dcb4", Steps.Line(app, "Pedestal(Clone)"));
+        // The second tour's viewpoint 3 has no text: the first tour's caption for it does not
+        // show, and the new tour's pedestal alone shows its no-info image.
+        Assert.False(app.Shows("text Caption"));
+        Assert.Contains("#a0a0a0", Steps.Line(app, "Pedestal(Clone)"));
         Assert.Equal(1, app.Count("spot InfoSpot"));
         app.Player.Press("ViewerManager.SwitchViewMode");
         Assert.Equal(45, Steps.View(app)[0]);
@@ -169,6 +172,18 @@ public class ViewerTests
         app.Player.Press("ViewerManager.SwitchViewMode");
         for (int i = 0; i < 2; i++) { app.Player.Drag(960, 200, 960, 900); app.Player.Wait(2); }
         Steps.TapOn(app, "spot InfoSpot");
+        Assert.False(app.Shows("text Caption"));
+    }
+
+    [Fact]
+    public void BackAtAVisitedViewpointItsCaptionStaysHiddenWhenTheLastTimerEnds()
+    {
+        using var app = Steps.OpenBundled();
+        Steps.LookAt(app, "Hotspot(Clone)");
+        Steps.Arrive(app, 2);
+        Steps.LookAt(app, "Hotspot(Clone)");
+        Steps.Arrive(app, 1);
+        app.Player.Wait(5);
         Assert.False(app.Shows("text Caption"));
     }
 
