@@ -269,7 +269,8 @@ public class Navigation : MonoBehaviour {
             TourLoadingSuccess();
             viewerManager.SendMessages(tourData.sendUpdates);
 
-            if (ViewerMenu.Inst.RemoteConnectCode != null && ViewerMenu.Inst.RemoteConnectCode.Length > 0) {
+            // The older menu (ViewerMenu1) has no ViewerMenu and no connect code.
+            if (ViewerMenu.Inst != null && ViewerMenu.Inst.RemoteConnectCode != null && ViewerMenu.Inst.RemoteConnectCode.Length > 0) {
                 viewerManager.ConnectToRemote(ViewerMenu.Inst.RemoteConnectCode);
             }
         }
