@@ -4,15 +4,6 @@ using Xunit;
 [Collection("engine")]
 public class FloorPlanTests
 {
-    static TestApp OpenBundledTour()
-    {
-        var app = new TestApp();
-        app.Onboard();
-        app.Player.Press("ViewerMenu.Continue_Click");
-        app.WaitFor(app.ViewpointShown);
-        return app;
-    }
-
     /// <summary>Where the flat plan's markers stand on the panel.</summary>
     static string[] Markers(TestApp app) =>
         app.Show().Where(l => l.StartsWith("image FloorPlanMarker")).Select(l => l.Split(" at ")[1].Split(" scale")[0]).ToArray();
@@ -32,7 +23,7 @@ public class FloorPlanTests
     [Fact]
     public void FlatPlanOpensOnTheViewpointsFloorSwitchesFloorsAndAMarkerTapMovesThere()
     {
-        using var app = OpenBundledTour();
+        using var app = Steps.OpenBundled();
         app.Player.Press("ViewerManager.SwitchViewMode");
         // BottomLeft: the 64 px button 10 px in from the corner of the 1920 x 1080 panel.
         Assert.True(app.Shows("image FloorPlanButton 64x64 at (-918.0, -498.0, 0.0)"));
@@ -60,7 +51,7 @@ public class FloorPlanTests
     [Fact]
     public void HeadsetPlanOpensOnAGazeAtThePedestalAndGazeSwitchesFloorsMovesAndLeaves()
     {
-        using var app = OpenBundledTour();
+        using var app = Steps.OpenBundled();
         Gaze(app, "spot FloorPlanSpot", 0.75f);
         Assert.InRange(float.Parse(app.Show().First(l => l.StartsWith("reticle ")).Split(" fill ")[1], CultureInfo.InvariantCulture), 0.4f, 0.6f);
         app.WaitFor(() => app.Shows("text ExitButton"));
