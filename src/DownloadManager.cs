@@ -96,34 +96,33 @@ public class DownloadManager : MonoBehaviour
 		}
 		else
 		{
-			string path2 = string.Format("{0}/active.txt", persistantDataPath);
-			File.WriteAllText(path2, "keep");
+			string path = string.Format("{0}/active.txt", persistantDataPath);
+			File.WriteAllText(path, "keep");
 		}
-		string text = tourData.property.brandImage;
-		if (string.IsNullOrEmpty(text))
+		string brandImage = tourData.property.brandImage;
+		if (string.IsNullOrEmpty(brandImage))
 		{
-			text = "default";
+			brandImage = "default";
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(brandImage))
 		{
-			string text2 = string.Empty;
 			// The "default" brand image loads from streaming assets instead of the tour URL.
-			text2 = ((!(text == "default")) ? string.Format("{0}{1}", tourDataBaseURL, text) : (Application.streamingAssetsPath + "/Textures/Global/brandimage.png"));
-			WWWLoader.Inst.LoadBytes(text2, LoadedBrandImageBytes);
+			string brandImageURL = brandImage != "default" ? string.Format("{0}{1}", tourDataBaseURL, brandImage) : Application.streamingAssetsPath + "/Textures/Global/brandimage.png";
+			WWWLoader.Inst.LoadBytes(brandImageURL, LoadedBrandImageBytes);
 		}
 		for (int i = 0; i < tourData.floorplans.Count; i++)
 		{
-			string text3 = string.Format("{0}floorplans/{1}.jpg", tourDataBaseURL, tourData.floorplans[i].fpl_id);
-			string path3 = string.Format("{0}/floorplans/{1}.jpg", persistantDataPath, tourData.floorplans[i].fpl_id);
+			string floorPlanURL = string.Format("{0}floorplans/{1}.jpg", tourDataBaseURL, tourData.floorplans[i].fpl_id);
+			string floorPlanPath = string.Format("{0}/floorplans/{1}.jpg", persistantDataPath, tourData.floorplans[i].fpl_id);
 			string iconImage = "floorplans/" + tourData.floorplans[i].fpl_id + ".jpg";
 			// A floor plan already on disk is marked downloaded and not fetched again.
-			if (File.Exists(path3))
+			if (File.Exists(floorPlanPath))
 			{
 				floorPlans[tourData.floorplans[i].fpl_id] = DownloadStatus.STATUS_DOWNLOADED;
 				continue;
 			}
 			floorPlans[tourData.floorplans[i].fpl_id] = DownloadStatus.STATUS_DOWNLOADING;
-			WWWLoader.Inst.LoadBytes(text3, tourData.floorplans[i].fpl_id, iconImage, 0, LoadedFloorPlanBytes);
+			WWWLoader.Inst.LoadBytes(floorPlanURL, tourData.floorplans[i].fpl_id, iconImage, 0, LoadedFloorPlanBytes);
 		}
 		for (int j = 0; j < tourData.floorplans.Count; j++)
 		{
@@ -135,48 +134,48 @@ public class DownloadManager : MonoBehaviour
 				}
 				for (int l = 0; l < tourData.floorplans[j].viewpoints[k].hotspots.Count; l++)
 				{
-					string text4 = tourData.floorplans[j].viewpoints[k].hotspots[l].vh_id;
+					string featureSpotId = tourData.floorplans[j].viewpoints[k].hotspots[l].vh_id;
 					// Each hotspot has three icon variants; type 0, 1 and 2 are normal, hover and
 					// click in every map and callback.
-					string text5 = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + ".png";
-					string text6 = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + "_hover.png";
-					string text7 = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + "_click.png";
-					string path4 = string.Format("{0}{1}{2}", persistantDataPath, "/", text5);
-					if (File.Exists(path4))
+					string iconFilename = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + ".png";
+					string hoverFilename = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + "_hover.png";
+					string clickFilename = "icons/" + tourData.floorplans[j].viewpoints[k].hotspots[l].vh_icon + "_click.png";
+					string iconPath = string.Format("{0}{1}{2}", persistantDataPath, "/", iconFilename);
+					if (File.Exists(iconPath))
 					{
-						featureSpotMap[text4] = DownloadStatus.STATUS_DOWNLOADED;
+						featureSpotMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADED;
 					}
 					else
 					{
-						featureSpotMap[text4] = DownloadStatus.STATUS_DOWNLOADING;
-						string strURL = string.Format("{0}{1}", tourDataBaseURL, text5);
-						WWWLoader.Inst.LoadBytes(strURL, text4, text5, 0, LoadedFeatureSpotBytes);
+						featureSpotMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADING;
+						string strURL = string.Format("{0}{1}", tourDataBaseURL, iconFilename);
+						WWWLoader.Inst.LoadBytes(strURL, featureSpotId, iconFilename, 0, LoadedFeatureSpotBytes);
 					}
-					featureSpotMapIcon[text4] = text5;
-					path4 = string.Format("{0}{1}{2}", persistantDataPath, "/", text6);
-					if (File.Exists(path4))
+					featureSpotMapIcon[featureSpotId] = iconFilename;
+					iconPath = string.Format("{0}{1}{2}", persistantDataPath, "/", hoverFilename);
+					if (File.Exists(iconPath))
 					{
-						featureSpotHoverMap[text4] = DownloadStatus.STATUS_DOWNLOADED;
+						featureSpotHoverMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADED;
 					}
 					else
 					{
-						featureSpotHoverMap[text4] = DownloadStatus.STATUS_DOWNLOADING;
-						string strURL2 = string.Format("{0}{1}", tourDataBaseURL, text6);
-						WWWLoader.Inst.LoadBytes(strURL2, text4, text6, 1, LoadedFeatureSpotBytes);
+						featureSpotHoverMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADING;
+						string strURL = string.Format("{0}{1}", tourDataBaseURL, hoverFilename);
+						WWWLoader.Inst.LoadBytes(strURL, featureSpotId, hoverFilename, 1, LoadedFeatureSpotBytes);
 					}
-					featureSpotHoverMapIcon[text4] = text6;
-					path4 = string.Format("{0}{1}{2}", persistantDataPath, "/", text7);
-					if (File.Exists(path4))
+					featureSpotHoverMapIcon[featureSpotId] = hoverFilename;
+					iconPath = string.Format("{0}{1}{2}", persistantDataPath, "/", clickFilename);
+					if (File.Exists(iconPath))
 					{
-						featureSpotClickMap[text4] = DownloadStatus.STATUS_DOWNLOADED;
+						featureSpotClickMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADED;
 					}
 					else
 					{
-						featureSpotClickMap[text4] = DownloadStatus.STATUS_DOWNLOADING;
-						string strURL3 = string.Format("{0}{1}", tourDataBaseURL, text7);
-						WWWLoader.Inst.LoadBytes(strURL3, text4, text7, 2, LoadedFeatureSpotBytes);
+						featureSpotClickMap[featureSpotId] = DownloadStatus.STATUS_DOWNLOADING;
+						string strURL = string.Format("{0}{1}", tourDataBaseURL, clickFilename);
+						WWWLoader.Inst.LoadBytes(strURL, featureSpotId, clickFilename, 2, LoadedFeatureSpotBytes);
 					}
-					featureSpotClickMapIcon[text4] = text7;
+					featureSpotClickMapIcon[featureSpotId] = clickFilename;
 				}
 			}
 		}
@@ -184,47 +183,46 @@ public class DownloadManager : MonoBehaviour
 		{
 			for (int n = 0; n < tourData.floorplans[m].viewpoints.Count; n++)
 			{
-				string text8 = tourData.floorplans[m].viewpoints[n].fpv_id.ToString();
+				string viewPointId = tourData.floorplans[m].viewpoints[n].fpv_id.ToString();
 				ViewPointImageStatus viewPointImageStatus = new ViewPointImageStatus();
-				for (int num = 0; num < numLods; num++)
+				for (int lod = 0; lod < numLods; lod++)
 				{
-					LODStatus lODStatus = new LODStatus();
-					for (int num2 = 0; num2 < numFaces; num2++)
+					LODStatus lodStatus = new LODStatus();
+					for (int face = 0; face < numFaces; face++)
 					{
 						FaceStatus faceStatus = new FaceStatus();
-						faceStatus.faceId = num2;
+						faceStatus.faceId = face;
 						// Two passes per face: eye 0 then eye 1.
-						int num3 = 2;
-						for (int num4 = 0; num4 < num3; num4++)
+						for (int eye = 0; eye < 2; eye++)
 						{
-							string text9 = "L";
-							if (num4 == 1)
+							string eyeLetter = "L";
+							if (eye == 1)
 							{
-								text9 = "R";
+								eyeLetter = "R";
 							}
 							if (tourData.floorplans[m].viewpoints[n].fpv_mode == "left")
 							{
-								text9 = "L";
+								eyeLetter = "L";
 							}
 							else if (tourData.floorplans[m].viewpoints[n].fpv_mode == "right")
 							{
-								text9 = "R";
+								eyeLetter = "R";
 							}
-							bool flag = true;
+							bool needsDownload = true;
 							// With overwriteFiles set, every image is fetched even when cached.
 							if (!tourData.overwriteFiles)
 							{
 								// File names carry the LOD one based; for example viewpoint 12,
 								// LOD 0, face 3, left eye reads viewpoints/12/L1_3.jpg.
-								string path5 = string.Format("{0}/viewpoints/{1}/{2}{3}_{4}.jpg", persistantDataPath, text8, text9, num + 1, num2);
-								if (File.Exists(path5))
+								string imagePath = string.Format("{0}/viewpoints/{1}/{2}{3}_{4}.jpg", persistantDataPath, viewPointId, eyeLetter, lod + 1, face);
+								if (File.Exists(imagePath))
 								{
-									flag = false;
+									needsDownload = false;
 								}
 							}
-							if (flag)
+							if (needsDownload)
 							{
-								if (num4 == 0)
+								if (eye == 0)
 								{
 									faceStatus.leftStatus = DownloadStatus.STATUS_DOWNLOADING;
 								}
@@ -232,10 +230,10 @@ public class DownloadManager : MonoBehaviour
 								{
 									faceStatus.rightStatus = DownloadStatus.STATUS_DOWNLOADING;
 								}
-								string strURL4 = string.Format("{0}viewpoints/{1}/{2}{3}_{4}.jpg", tourDataBaseURL, text8, text9, num + 1, num2);
-								WWWLoader.Inst.LoadBytes(strURL4, text8, tourData.floorplans[m].viewpoints[n].fpv_mode, num + 1, num2, num4, LoadedViewpointBytes);
+								string strURL = string.Format("{0}viewpoints/{1}/{2}{3}_{4}.jpg", tourDataBaseURL, viewPointId, eyeLetter, lod + 1, face);
+								WWWLoader.Inst.LoadBytes(strURL, viewPointId, tourData.floorplans[m].viewpoints[n].fpv_mode, lod + 1, face, eye, LoadedViewpointBytes);
 							}
-							else if (num4 == 0)
+							else if (eye == 0)
 							{
 								faceStatus.leftStatus = DownloadStatus.STATUS_DOWNLOADED;
 							}
@@ -244,9 +242,9 @@ public class DownloadManager : MonoBehaviour
 								faceStatus.rightStatus = DownloadStatus.STATUS_DOWNLOADED;
 							}
 						}
-						lODStatus.faces.Add(faceStatus);
+						lodStatus.faces.Add(faceStatus);
 					}
-					viewPointImageStatus.lods.Add(lODStatus);
+					viewPointImageStatus.lods.Add(lodStatus);
 				}
 				viewpointMap[tourData.floorplans[m].viewpoints[n].fpv_id.ToString()] = viewPointImageStatus;
 			}
@@ -261,24 +259,24 @@ public class DownloadManager : MonoBehaviour
 	/// </summary>
 	public void LoadViewpoint(string viewPointId, int lod, int face, int eye, string mode)
 	{
-		string text = "L";
+		string eyeLetter = "L";
 		if (eye == 1)
 		{
-			text = "R";
+			eyeLetter = "R";
 		}
 		if (mode == "left")
 		{
-			text = "L";
+			eyeLetter = "L";
 		}
 		else if (mode == "right")
 		{
-			text = "R";
+			eyeLetter = "R";
 		}
 		if (viewpointMap.ContainsKey(viewPointId))
 		{
 			viewpointMap[viewPointId].SetStatus(lod, face, eye, DownloadStatus.STATUS_DOWNLOADING);
 		}
-		string strURL = string.Format("{0}viewpoints/{1}/{2}{3}_{4}.jpg", tourDataBaseURL, viewPointId, text, lod + 1, face);
+		string strURL = string.Format("{0}viewpoints/{1}/{2}{3}_{4}.jpg", tourDataBaseURL, viewPointId, eyeLetter, lod + 1, face);
 		WWWLoader.Inst.LoadBytes(strURL, viewPointId, mode, lod + 1, face, eye, LoadedViewpointBytes);
 	}
 
@@ -286,7 +284,7 @@ public class DownloadManager : MonoBehaviour
 	{
 		// The callback can arrive after the component is destroyed; Unity's overloaded bool test
 		// is false then.
-		if ((bool)this)
+		if (this)
 		{
 			Texture2D texture2D = new Texture2D(8, 8);
 			texture2D.wrapMode = TextureWrapMode.Clamp;
@@ -312,20 +310,20 @@ public class DownloadManager : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Format("{0}/{1}", persistantDataPath, iconImage);
+		string path = string.Format("{0}/{1}", persistantDataPath, iconImage);
 		if (success)
 		{
 			lock (fileWriteLock)
 			{
 				// The file is written only inside the tour folder, but the status and manager
 				// update still happen.
-				if (IsInsideFolder(text, persistantDataPath))
+				if (IsInsideFolder(path, persistantDataPath))
 				{
-					if (!Directory.Exists(Path.GetDirectoryName(text)))
+					if (!Directory.Exists(Path.GetDirectoryName(path)))
 					{
-						Directory.CreateDirectory(Path.GetDirectoryName(text));
+						Directory.CreateDirectory(Path.GetDirectoryName(path));
 					}
-					File.WriteAllBytes(text, bytes);
+					File.WriteAllBytes(path, bytes);
 				}
 			}
 			floorPlans[floorplanId] = DownloadStatus.STATUS_DOWNLOADED;
@@ -377,24 +375,24 @@ public class DownloadManager : MonoBehaviour
 		}
 		if (success)
 		{
-			string text = persistantDataPath + "/" + "viewpoints" + "/" + viewpointId;
-			string text2 = ((eye != 0) ? "R" : "L");
+			string folder = persistantDataPath + "/" + "viewpoints" + "/" + viewpointId;
+			string eyeLetter = eye != 0 ? "R" : "L";
 			if (mode == "left")
 			{
-				text2 = "L";
+				eyeLetter = "L";
 			}
 			else if (mode == "right")
 			{
-				text2 = "R";
+				eyeLetter = "R";
 			}
 			// Must match the name Initialise checks on disk, or cached images would be fetched
 			// again.
-			string path = string.Format("{0}/{1}{2}_{3}.jpg", text, text2, lod, face);
+			string path = string.Format("{0}/{1}{2}_{3}.jpg", folder, eyeLetter, lod, face);
 			if (IsInsideFolder(path, persistantDataPath))
 			{
-				if (!Directory.Exists(text))
+				if (!Directory.Exists(folder))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(folder);
 				}
 				File.WriteAllBytes(path, bytes);
 			}
@@ -430,18 +428,18 @@ public class DownloadManager : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Format("{0}/{1}", persistantDataPath, iconImage);
+		string path = string.Format("{0}/{1}", persistantDataPath, iconImage);
 		if (success)
 		{
 			lock (fileWriteLock)
 			{
-				if (IsInsideFolder(text, persistantDataPath))
+				if (IsInsideFolder(path, persistantDataPath))
 				{
-					if (!Directory.Exists(Path.GetDirectoryName(text)))
+					if (!Directory.Exists(Path.GetDirectoryName(path)))
 					{
-						Directory.CreateDirectory(Path.GetDirectoryName(text));
+						Directory.CreateDirectory(Path.GetDirectoryName(path));
 					}
-					File.WriteAllBytes(text, bytes);
+					File.WriteAllBytes(path, bytes);
 				}
 			}
 			if (type == 0)
@@ -508,14 +506,14 @@ public class DownloadManager : MonoBehaviour
 		if (type == 1 && featureSpotHoverMap.ContainsKey(featurePointId))
 		{
 			featureSpotHoverMap[featurePointId] = DownloadStatus.STATUS_DOWNLOADING;
-			string strURL2 = string.Format("{0}{1}", tourDataBaseURL, featureSpotHoverMapIcon[featurePointId]);
-			WWWLoader.Inst.LoadBytes(strURL2, featurePointId, featureSpotHoverMapIcon[featurePointId], 1, LoadedFeatureSpotBytes);
+			string strURL = string.Format("{0}{1}", tourDataBaseURL, featureSpotHoverMapIcon[featurePointId]);
+			WWWLoader.Inst.LoadBytes(strURL, featurePointId, featureSpotHoverMapIcon[featurePointId], 1, LoadedFeatureSpotBytes);
 		}
 		if (type == 2 && featureSpotClickMap.ContainsKey(featurePointId))
 		{
 			featureSpotClickMap[featurePointId] = DownloadStatus.STATUS_DOWNLOADING;
-			string strURL3 = string.Format("{0}{1}", tourDataBaseURL, featureSpotClickMapIcon[featurePointId]);
-			WWWLoader.Inst.LoadBytes(strURL3, featurePointId, featureSpotClickMapIcon[featurePointId], 2, LoadedFeatureSpotBytes);
+			string strURL = string.Format("{0}{1}", tourDataBaseURL, featureSpotClickMapIcon[featurePointId]);
+			WWWLoader.Inst.LoadBytes(strURL, featurePointId, featureSpotClickMapIcon[featurePointId], 2, LoadedFeatureSpotBytes);
 		}
 	}
 }
