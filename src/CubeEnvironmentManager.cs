@@ -1489,12 +1489,11 @@ public class CubeEnvironmentManager : MonoBehaviour
             // "baseplate.png" yields names such as "baseplate_off.png".
             split = name.Split('.');
 
-            float pedestalScale = 1;
-            pedestalScale = (float)tourData.options.pedestalScale;
+            float pedestalScale = tourData.options.pedestalScale;
 
             float scale = 10f;
 
-            float yOffset = (float)tourData.options.pedestalHeight;
+            float yOffset = tourData.options.pedestalHeight;
 
             // The height is scaled by the same factor of 10 as the scene. For example, a height of
             // 1.5 places the pedestal 15 units below the origin.
@@ -1719,7 +1718,7 @@ public class CubeEnvironmentManager : MonoBehaviour
                     {
                         // Tiles step along vecPos for rows and vecRight for columns. With one
                         // image per side only the j2 = j3 = 0 tile exists, placed at vecPer.
-                        position = vecPer + (vecPos * (float)j2) + (vecRight * (float)j3);
+                        position = vecPer + (vecPos * j2) + (vecRight * j3);
 
                         MeshRenderer _3dMesh = Instantiate(cubeFacePrefab);
 
@@ -2267,10 +2266,10 @@ public class CubeEnvironmentManager : MonoBehaviour
             RaycastHit hit;
             // Casts 100 units against the wide look-at area first, to show the reticle. Then it
             // tests the smaller floor plan spot, which starts the dwell timer.
-            if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, (int)lookAtFloorPlanLayer))
+            if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, lookAtFloorPlanLayer))
             {
                 showReticle = true;
-                if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, (int)floorPlanLayer))
+                if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, floorPlanLayer))
                 {
                     highlightInfo = false;
                     if (!highlightFloorPlan)
@@ -2293,10 +2292,10 @@ public class CubeEnvironmentManager : MonoBehaviour
             {
                 if (metaDataManager.hasInfo)
                 {
-                    if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, (int)lookAtMetaDataLayer))
+                    if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, lookAtMetaDataLayer))
                     {
                         showReticle = true;
-                        if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, (int)metaDataSpotLayer))
+                        if (Physics.Raycast(cameraPosition, cameraDirection, out hit, 100f, metaDataSpotLayer))
                         {
                             if (!highlightInfo)
                             {
@@ -2363,7 +2362,7 @@ public class CubeEnvironmentManager : MonoBehaviour
             RaycastHit hit;
             // cam must be set through SetCam before clicks are checked.
             var ray = cam.ScreenPointToRay(Input.mousePosition);
-            if (Physics.Raycast(ray, out hit, 100f, (int)metaDataSpotLayer))
+            if (Physics.Raycast(ray, out hit, 100f, metaDataSpotLayer))
             {
                 highlightInfo = false;
                 // A click on the info spot flips showInfo and refreshes the metadata once per
@@ -2377,7 +2376,7 @@ public class CubeEnvironmentManager : MonoBehaviour
         {
             RaycastHit hit;
             var ray = cam.ScreenPointToRay(Input.mousePosition);
-            if (Physics.Raycast(ray, out hit, 100f, (int)metaDataSpotLayer))
+            if (Physics.Raycast(ray, out hit, 100f, metaDataSpotLayer))
             {
                 if (!highlightInfo)
                 {

@@ -702,7 +702,7 @@ public class FeatureSpotManager : MonoBehaviour
         {
             for (int vp = 0; vp < tourData.floorplans[fp].viewpoints.Count; vp++)
             {
-                if (tourData.floorplans[fp].viewpoints[vp].fpv_id.ToString() == id.ToString())
+                if (tourData.floorplans[fp].viewpoints[vp].fpv_id.ToString() == id)
                 {
                     name = tourData.floorplans[fp].viewpoints[vp].fpv_title;
                     break;

@@ -69,8 +69,7 @@ public class ViewerMenu1 : MonoBehaviour {
 				AndroidJavaObject intent = currentActivity.Call<AndroidJavaObject>("getIntent");
 				if(intent != null)
 				{
-					string intentData;
-					intentData = intent.Call<String>("getDataString");
+					string intentData = intent.Call<String>("getDataString");
 					if(!String.IsNullOrEmpty(intentData))
 					{
 						// Launch links take the form "scheme?key=value,key=value". Pairs are

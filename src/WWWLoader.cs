@@ -357,7 +357,6 @@ internal class WWWLoader : MonoBehaviour
     IEnumerator LoadBytesInternal(string path, int id, Action<Action> checkLoadComplete, Action onLoadComplete, Action<byte[], int, Action<Action>, Action> callback)
     {
         byte[] data = null;
-        int imageId = id;
 
         if (!string.IsNullOrEmpty(path) && path.Contains("://"))
         {
@@ -375,7 +374,7 @@ internal class WWWLoader : MonoBehaviour
             Inst.loadCount--;
         }
 
-        callback(data, imageId, checkLoadComplete, onLoadComplete);
+        callback(data, id, checkLoadComplete, onLoadComplete);
     }
 
     IEnumerator LoadBytesInternal(string path, Action<byte[]> callback)
