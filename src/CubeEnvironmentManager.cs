@@ -690,7 +690,7 @@ public class CubeEnvironmentManager : MonoBehaviour
                 // Maps a cached face to its slot in the per-face lists. Those lists were filled
                 // eye by eye and face by face with one image per side, so face 4 of eye 1 is slot
                 // 4 + 1 * 6 = 10.
-                int textureId = viewPointCache[index].lods[lodIndex].textures[i].faceId + viewPointCache[index].lods[lodIndex].textures[i].eye * 6;
+                int textureId = viewPointCache[index].lods[lodIndex].textures[i].faceId + viewPointCache[index].lods[lodIndex].textures[i].eye * numSides;
 
                 // reset these values
                 cubeTransition[textureId] = false;
@@ -725,7 +725,7 @@ public class CubeEnvironmentManager : MonoBehaviour
         // for each texture
         for (int i = 0; i < viewPointCache[index].lods[lodIndex].textures.Count; i++)
         {
-            int textureId = viewPointCache[index].lods[lodIndex].textures[i].faceId + viewPointCache[index].lods[lodIndex].textures[i].eye * 6;
+            int textureId = viewPointCache[index].lods[lodIndex].textures[i].faceId + viewPointCache[index].lods[lodIndex].textures[i].eye * numSides;
 
             // reset these values
             cubeTransition[textureId] = false;
@@ -1263,7 +1263,7 @@ public class CubeEnvironmentManager : MonoBehaviour
             // over twelve frames. The index is faceId + eye * 6, the same left-eye-then-right-eye
             // order in which CreateCubeFaces filled the lists. For example, face 2 of the right
             // eye (eye 1) maps to 2 + 6 = 8.
-            int textureId = viewPointCache[startIndex].lods[lodIndex].textures[lod0Index].faceId + viewPointCache[startIndex].lods[lodIndex].textures[lod0Index].eye * 6;
+            int textureId = viewPointCache[startIndex].lods[lodIndex].textures[lod0Index].faceId + viewPointCache[startIndex].lods[lodIndex].textures[lod0Index].eye * numSides;
 
             // reset these values
             cubeTransition[textureId] = false;
@@ -2087,7 +2087,7 @@ public class CubeEnvironmentManager : MonoBehaviour
                     {
                         // Same face-plus-eye slot mapping as the cache copy, for example face 5 of
                         // eye 1 is slot 11.
-                        int textureId = face + (eye * 6);
+                        int textureId = face + (eye * numSides);
 
                         // reset these values
                         cubeTransition[textureId] = false;
@@ -2150,7 +2150,7 @@ public class CubeEnvironmentManager : MonoBehaviour
                     // check if we need to do replacement as well as tight case of replacement before TempLoadedEnvironment
                     if (replaced && !stopTransition)
                     {
-                        int textureId = ds.face + (ds.eye * 6);
+                        int textureId = ds.face + (ds.eye * numSides);
 
                         // reset these values
                         cubeTransition[textureId] = false;
