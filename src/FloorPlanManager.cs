@@ -911,16 +911,16 @@ public class FloorPlanManager : MonoBehaviour
 			newFeature.gameObject.transform.SetParent(floorPlanPanel);
 			createdFloorPlanFeatures[index].Add(newFeature);
 
-			FloorPlanSpot newFeature2 = Instantiate(floorPlanSpotPrefab);
-			newFeature2.name = floorPlanData[index].viewpoints[i].fpv_id.ToString();
-			newFeature2.Type = "move";
-			newFeature2.Data = floorPlanData[index].viewpoints[i].fpv_id.ToString();
-			newFeature2.XOffset = floorPlanData[index].viewpoints[i].fpv_x;
-			newFeature2.YOffset = floorPlanData[index].viewpoints[i].fpv_y;
-			newFeature2.gameObject.transform.SetParent(vrFloorPlanRoot);
-			newFeature2.transform.localRotation = Quaternion.identity;
-			createdFloorPlanSpots[index].Add(newFeature2);
-			createdFloorPlanSpotMaterials[index].Add(newFeature2.gameObject.GetComponent<MeshRenderer>().material);
+			FloorPlanSpot newSpot = Instantiate(floorPlanSpotPrefab);
+			newSpot.name = floorPlanData[index].viewpoints[i].fpv_id.ToString();
+			newSpot.Type = "move";
+			newSpot.Data = floorPlanData[index].viewpoints[i].fpv_id.ToString();
+			newSpot.XOffset = floorPlanData[index].viewpoints[i].fpv_x;
+			newSpot.YOffset = floorPlanData[index].viewpoints[i].fpv_y;
+			newSpot.gameObject.transform.SetParent(vrFloorPlanRoot);
+			newSpot.transform.localRotation = Quaternion.identity;
+			createdFloorPlanSpots[index].Add(newSpot);
+			createdFloorPlanSpotMaterials[index].Add(newSpot.gameObject.GetComponent<MeshRenderer>().material);
 
 		}
 		

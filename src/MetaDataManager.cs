@@ -85,13 +85,13 @@ public class MetaDataManager : MonoBehaviour {
                 float alpha = 1f - ((currentTime - viewTime) / fadeTime);
                 float backAlpha = 0.5f * alpha;
 
-                Color a = textMeshPro.color;
-                a.a = alpha;
-                textMeshPro.color = a;
+                Color color = textMeshPro.color;
+                color.a = alpha;
+                textMeshPro.color = color;
 
-                a = material.color;
-                a.a = backAlpha;
-                material.color = a;
+                color = material.color;
+                color.a = backAlpha;
+                material.color = color;
                 reset = true;
             
                 // At the end of the fade the shown flag is turned off, so a caption hidden meanwhile
@@ -101,25 +101,25 @@ public class MetaDataManager : MonoBehaviour {
                     currentTime = 0f;
                     showMetaData[currentViewPoint] = false;
                     UpdateMetaDataDisplay();
-                    a = textMeshPro.color;
-                    a.a = 1f;
-                    textMeshPro.color = a;
+                    color = textMeshPro.color;
+                    color.a = 1f;
+                    textMeshPro.color = color;
 
-                    a = material.color;
-                    a.a = 0.5f;
-                    material.color = a;
+                    color = material.color;
+                    color.a = 0.5f;
+                    material.color = color;
                     reset = false;
                     CubeEnvironmentManager.Inst.ShowInfo(showMetaData[currentViewPoint]);
                 }
             } else if (reset) {
                 reset = false;
-                Color a = textMeshPro.color;
-                a.a = 1f;
-                textMeshPro.color = a;
+                Color color = textMeshPro.color;
+                color.a = 1f;
+                textMeshPro.color = color;
 
-                a = material.color;
-                a.a = 0.5f;
-                material.color = a;                
+                color = material.color;
+                color.a = 0.5f;
+                material.color = color;                
             }
         }
 	}

@@ -284,9 +284,9 @@ public class Navigation : MonoBehaviour {
             ViewPointData viewPoint = new ViewPointData();
             bool found = false;
             foreach (var floorPlan in this.tourData.floorplans) {
-                foreach (var viewPoint2 in floorPlan.viewpoints) {
-                    if (viewPoint2.fpv_id.ToString() == data) {
-                        viewPoint = viewPoint2;
+                foreach (var candidate in floorPlan.viewpoints) {
+                    if (candidate.fpv_id.ToString() == data) {
+                        viewPoint = candidate;
                         found = true;
                         break;
                     }
@@ -305,9 +305,9 @@ public class Navigation : MonoBehaviour {
             ViewPointData viewPoint = new ViewPointData();
             bool found = false;
             foreach (var floorPlan in this.tourData.floorplans) {
-                foreach (var viewPoint2 in floorPlan.viewpoints) {
-                    if (viewPoint2.fpv_id.ToString() == split[0]) {
-                        viewPoint = viewPoint2;
+                foreach (var candidate in floorPlan.viewpoints) {
+                    if (candidate.fpv_id.ToString() == split[0]) {
+                        viewPoint = candidate;
                         found = true;
                         break;
                     }
